@@ -1,0 +1,9 @@
+namespace Support
+{
+    /// <summary>
+    /// Metric property ids (TMT_*) of VisualStyleHelper.GetMetric.
+    /// </summary>
+    internal enum ThemeIntProperty
+    {
+    }
+}

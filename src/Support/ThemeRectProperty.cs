@@ -1,0 +1,9 @@
+namespace Support
+{
+    /// <summary>
+    /// Margin property ids (TMT_*) of VisualStyleHelper.GetMarginRectangle.
+    /// </summary>
+    internal enum ThemeRectProperty
+    {
+    }
+}

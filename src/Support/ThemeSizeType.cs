@@ -1,0 +1,9 @@
+namespace Support
+{
+    /// <summary>
+    /// Size kind (THEMESIZE) of VisualStyleHelper.GetPartSize.
+    /// </summary>
+    internal enum ThemeSizeType
+    {
+    }
+}

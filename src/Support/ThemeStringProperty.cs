@@ -1,0 +1,9 @@
+namespace Support
+{
+    /// <summary>
+    /// File name property ids (TMT_*) of VisualStyleHelper.GetFilename.
+    /// </summary>
+    internal enum ThemeStringProperty
+    {
+    }
+}
