@@ -457,7 +457,7 @@ namespace RenbeTra.SmartFieldPackEditor
 				if (Environment.Version.Major == 1)
 					winXP = VisualStyleHelper.IsVisualStyleEnabled;
 				else
-					winXP = (bool)typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.FormBorderStyle").GetProperty("IsFlatAvailable").GetValue(null, null);
+					winXP = (bool)typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.Application").GetProperty("RenderWithVisualStyles").GetValue(null, null);
 
 				CreateParams cp = base.CreateParams;
 				// Tool window keeps it out of Alt+Tab; topmost keeps it above the owner form.

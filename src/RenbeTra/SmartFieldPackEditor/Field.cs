@@ -530,7 +530,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
 		protected Rectangle TranformRectIfRTL(Rectangle rect)
 		{
-			return OwnerFieldPack.OwnerEditor.TransformRectIfRTL(rect);
+			return OwnerFieldPack.OwnerEditor.GetMirroredRectangle(rect);
 		}
 
 		#region Edition and Display

@@ -630,6 +630,25 @@ namespace RenbeTra.SmartFieldPackEditor
 
         public void RemoveButton(Field field)
         {
+            // As the ShowUpDown and ShowDropDown setters do: the last button takes its pack with it.
+            // Positions are looked up, since Index values go stale after an insert.
+            ExtremityButtonPack oEPack = (ExtremityButtonPack)this.GetFieldPack(ExtremityButtonPack.FieldPackName);
+            if (oEPack.Count == 1)
+            {
+                this.RemoveFieldPack(fieldPackCollection.IndexOf(oEPack));
+            }
+            else
+            {
+                for (int nIndex = 0; nIndex < oEPack.Count; nIndex++)
+                {
+                    if (oEPack.GetField(nIndex) == field)
+                    {
+                        oEPack.RemoveField(nIndex);
+                        break;
+                    }
+                }
+            }
+            RecalcLayout();
         }
 
         private void OnCloseUp(object sender, DropDownEventArgs e)
@@ -1081,6 +1100,15 @@ namespace RenbeTra.SmartFieldPackEditor
             // Left becomes ClientSize.Width - Right. Example: with a width of 100, the rectangle
             // (10, 0, 20, h) maps to (70, 0, 20, h). Top and size are unchanged.
             return IsRightToLeft ? new Rectangle(ClientSize.Width - oRect.Right, oRect.Top, oRect.Width, oRect.Height) : oRect;
+        }
+
+        /// <summary>
+        /// A field rectangle in the client coordinates of the mouse events: mirrored as HitTest
+        /// does, and cut to the client area, which leaves the border out.
+        /// </summary>
+        internal Rectangle RectangleWithoutBorder(Rectangle rect)
+        {
+            return Rectangle.Intersect(GetMirroredRectangle(rect), ClientRectangle);
         }
         #endregion
 

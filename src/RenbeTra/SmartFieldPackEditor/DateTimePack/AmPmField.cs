@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 {
-  public class AmPmField : SpecialDateTimeField
+  public class AmPmField : SpecialDateTimeField, IEnumeratedField
   {
     public static readonly string FieldName = StringTable.GetString(5193);
 
@@ -69,6 +69,23 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       // current half does nothing. outOfEdition is always true.
       if (ch.Equals(amDesignator) && (e.KeyChar == pmDesignator || e.KeyChar == char.ToLower(pmDesignator)) || ch.Equals(pmDesignator) && (e.KeyChar == amDesignator || e.KeyChar == char.ToLower(amDesignator)))
         this.Increment();
+    }
+
+    /// <summary>
+    /// The culture's AM and PM designators, from which typing a prefix picks one.
+    /// </summary>
+    public string[] GetValues()
+    {
+      CultureInfo cultureInfo = (this.OwnerFieldPack as DateTimeFieldPack).CultureInfo;
+      return new string[2]{ cultureInfo.DateTimeFormat.AMDesignator, cultureInfo.DateTimeFormat.PMDesignator };
+    }
+
+    public void SetEnumeratedValue(string value)
+    {
+      if (value == (this.OwnerFieldPack as DateTimeFieldPack).CultureInfo.DateTimeFormat.AMDesignator)
+        this.GoHome();
+      else
+        this.GoEnd();
     }
   }
 }

@@ -4,7 +4,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
-using RenbeTra.SmartFieldPackEditor.Yougee;
 
 namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 {
