@@ -278,20 +278,20 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 						AddField(new HourField("0" + m.Value));
 					else if(m.Value == "m")
 						AddField(new MinuteField("m"));
-					else if(m.Value == "m")
+					else if(m.Value == "mm")
 						AddField(new MinuteField("mm"));
 					else if(m.Value == "s")
 						AddField(new SecondField("s"));
-					else if(m.Value == "s")
+					else if(m.Value == "ss")
 						AddField(new SecondField("ss"));
 					else if(m.Value == "t")
 						AddField(new AmPmField("tt"));
 					else if(m.Value == "tt")
 						AddField(new AmPmField(m.Value));
-					else if(m.Value == "z")
+					else if(m.Value == "zzz")
 						AddField(new TimeZoneField("zzz"));
 					else if(m.Value == "z" || m.Value == "zz")
-						AddField(new TimeZoneField(m.Value));
+						AddField(new TimeZoneField(m.Value == "z" ? "%z" : m.Value));
 					else if(m.Value == "f" || m.Value == "F" )
 						AddField(new SecondFractionField("0" + m.Value));
 					else if(m.Value == "ff" || m.Value == "fff" || m.Value == "ffff" || m.Value == "fffff" || m.Value == "ffffff" || m.Value == "fffffff" || m.Value == "FF" || m.Value == "FFF" || m.Value == "FFFF" || m.Value == "FFFFF" || m.Value == "FFFFFF" || m.Value == "FFFFFFF" )
@@ -331,9 +331,14 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					}						
 				}
 
-				// Text after the last match is not added as a field.
+				// Text after the last match is added once the loop ends.
 				startIndex = m.Index + m.Length;
 			}
+
+			// The literal text that ends the format, e.g. " h" of "HH:mm 'h'", is the last field.
+			buildingStatic += format.Substring(startIndex);
+			if (buildingStatic.Length > 0)
+				AddField(new StaticField(buildingStatic));
 			
 			UpdateFields();
 

@@ -811,6 +811,13 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     }
 
     /// <summary>
+    /// The default MinDate and MaxDate limits, those DateTimeFieldPack holds.
+    /// </summary>
+    public static DateTime MinimumDateTime => DateTimeFieldPack.MinimumDateTime;
+
+    public static DateTime MaximumDateTime => DateTimeFieldPack.MaximumDateTime;
+
+    /// <summary>
     /// The earliest valid date for the DateTimePicker.
     /// </summary>
     [Category("Behavior")]

@@ -10,6 +10,16 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 
 		private int currPos = -1;
 		private int currValue = -1;
+
+		/// <summary>
+		/// One digit per format letter: "fff" is 0..999. A single letter comes prefixed with "0"
+		/// ("0f"), which is not counted.
+		/// </summary>
+		public SecondFractionField(string customFormat)
+			: base(FieldName, customFormat, customFormat.TrimStart('0').Length, 0, (int)Math.Pow(10, customFormat.TrimStart('0').Length) - 1)
+		{
+		}
+
 		public override Size GetSize(Graphics graphics)
 		{
 			// 'f' means fixed digits; the width is measured for every digit repeated MaxChars
