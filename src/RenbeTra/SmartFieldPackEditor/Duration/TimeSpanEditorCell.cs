@@ -137,7 +137,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
         {
             get
             {
-                return typeof(TimeSpan);
+                return base.ValueType == typeof(object) ? typeof(TimeSpan) : base.ValueType;
             }
         }
 

@@ -125,7 +125,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 			ClearFields();
 		
 			// decompose the format as a collection of tokens
-			Regex rgx = new Regex(@"'[^']*'|""[^""]*""|\\[hmstftvd/%]|[hmstftvd/%]");
+			Regex rgx = new Regex(@"(?<nonQuote>'[^']*'|""[^""]*"")|(?<escape>\\[dDhHmMsSfFtTvV/%])|(?<recongnizedAbbrev>d+|D+|h+|H+|m+|M+|s+|S+|f+|F+|t+|T+|[vV][0-9]*)|(?<unknowAbbrev>[/%])");
 			// A null CustomFormat makes Regex.Matches throw, so the format must be set to a string
 			// before the fields can be built.
 			MatchCollection	tokens = rgx.Matches(customFormat);
@@ -252,7 +252,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 				{
 					precisionField.MaxValue = (int)maxTimeSpan.Ticks ;
 				}
-				else
+				else if (dayField != null)
 				{
 					dayField.MaxValue = (int)maxTimeSpan.TotalDays;
 					dayField.MaxChars = ((int)maxTimeSpan.TotalDays).ToString().Length;
@@ -522,7 +522,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 					{
 						// The pattern can match zero characters, so a missing number is read as an
 						// empty string rather than rejected here.
-						Regex rgx = new Regex(@"^(\d|[." + CultureInfo.NumberFormat.NumberGroupSeparator + "]" + ")*");
+						Regex rgx = new Regex(@"^\d*");
 						System.Text.RegularExpressions.Match match = rgx.Match(str);
 						if (!match.Success)
 							throw new FormatException("TimeSpan string is badly formatted according to the custom format.");

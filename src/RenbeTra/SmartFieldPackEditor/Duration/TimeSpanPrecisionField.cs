@@ -12,6 +12,11 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 	{
 		public static readonly string FieldName = "RenbeTra.SmartFieldPackEditor.Specific.TimeSpan.1";
 
+		/// <summary>
+		/// Text shown for a zero fraction in an 'F' format.
+		/// </summary>
+		public const string EmtyChar = "*";
+
 		public TimeSpanPrecisionField(string customFormat, bool isFraction)
 			: base(FieldName, customFormat, (customFormat.Length), 0, Convert.ToInt32(Math.Pow(10.0, (double)customFormat.Length) - 1.0))
 		{

@@ -209,7 +209,7 @@ namespace RenbeTra.SmartFieldPackEditor.IpAddressPack
         }
 
         /// <summary>
-        /// Sets the range of a segment, the fieldNumber represents the segment's location, (so fieldNumber = 1 refers to the first segment).
+        /// Sets the range of a segment, the fieldNumber represents the segment's location, (so fieldNumber = 0 refers to the first segment).
         /// </summary>
         /// <param name="fieldNumber">The location of the segment</param>
         /// <param name="minValue">The minimum value in the specified range.</param>

@@ -11,6 +11,14 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
     public static readonly string FieldName="LatLongDegreeField";
 
     /// <summary>
+    /// Range 0 to maxValue, as many characters as maxValue has digits (2 for 90, 3 for 180).
+    /// </summary>
+    public LatLongDegreeField(int maxValue)
+      : base(FieldName, maxValue.ToString().Length, 0, maxValue)
+    {
+    }
+
+    /// <summary>
     /// Fractional part of the pack value, ignoring sign; a fraction below the pack's resolution
     /// counts as zero, so 12.0000001 acts as whole.
     /// </summary>
