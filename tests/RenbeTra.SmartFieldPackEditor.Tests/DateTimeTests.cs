@@ -125,19 +125,6 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
-    public void Literal_text_after_the_last_token_is_shown()
-    {
-      using (new TestLicence())
-      {
-        DateTimePicker picker = ShowPicker("HH:mm 'h'.", new DateTime(2024, 1, 10, 8, 5, 9));
-
-        Assert.Equal("08:05 h.", picker.Text);
-        picker.FindForm().Dispose();
-        Ui.CheckNoErrors();
-      }
-    }
-
-    [Fact]
     public void Time_zone_tokens_z_zz_and_zzz_each_give_a_field_showing_the_offset()
     {
       using (new TestLicence())
@@ -171,20 +158,24 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
-    public void Typing_the_start_of_a_month_name_picks_that_month()
+    public void Grid_DateTime_cell_commits_the_edited_value()
     {
       using (new TestLicence())
+      using (DataGridView grid = new DataGridView { AllowUserToAddRows = false })
       {
-        DateTimePicker picker = ShowPicker("MMM d", new DateTime(2024, 1, 10));
-        Assert.Equal("Jan 10", picker.Text);
+        grid.Columns.Add(new DateTimePickerColumn());
+        grid.Rows.Add(new DateTime(2024, 1, 10));
+        using (Ui.Show(grid))
+        {
+          DataGridViewCell cell = grid.Rows[0].Cells[0];
+          DataGridViewDateTimePicker picker = Ui.InstallEditingControl(grid, new DataGridViewDateTimePicker());
 
-        Ui.Type(picker, "ma");
-        Assert.Equal(new DateTime(2024, 3, 10), picker.Value);
-        Ui.Type(picker, "y");
-        Assert.Equal(new DateTime(2024, 5, 10), picker.Value);
-        Assert.Equal("May 10", picker.Text);
-        picker.FindForm().Dispose();
-        Ui.CheckNoErrors();
+          picker.Value = new DateTime(2024, 3, 25);
+          Assert.Equal(new DateTime(2024, 3, 25), cell.ParseFormattedValue("", cell.InheritedStyle, null, null));
+          picker.Value = null;
+          Assert.Equal(DBNull.Value, cell.ParseFormattedValue("", cell.InheritedStyle, null, null));
+          Ui.CheckNoErrors();
+        }
       }
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using RenbeTra.SmartFieldPackEditor.Duration;
 using Xunit;
@@ -120,18 +119,6 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
       }
     }
 
-    /// <summary>
-    /// Mono's DataGridViewTextBoxCell.InitializeEditingControl puts a text box in place of the cell's own
-    /// editing control, so BeginEdit cannot reach the editor here; the control is installed as Windows'
-    /// BeginEdit leaves it before the cell reads the edited value back.
-    /// </summary>
-    private static DataGridViewTimeSpanEditor InstallEditor(DataGridView grid)
-    {
-      DataGridViewTimeSpanEditor editor = new DataGridViewTimeSpanEditor();
-      typeof(DataGridView).GetProperty("EditingControlInternal", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grid, editor);
-      return editor;
-    }
-
     [Theory]
     [InlineData(typeof(TimeSpan))]
     [InlineData(typeof(double))]
@@ -154,7 +141,7 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
           Assert.Equal("0:1:30", cell.FormattedValue);
           Assert.Equal("", grid.Rows[0].Cells[1].FormattedValue);
 
-          InstallEditor(grid).Value = TimeSpan.FromMinutes(2);
+          Ui.InstallEditingControl(grid, new DataGridViewTimeSpanEditor()).Value = TimeSpan.FromMinutes(2);
           object committed = cell.ParseFormattedValue("", cell.InheritedStyle, null, null);
           Assert.Equal(valueType == typeof(double) ? 120.0 : valueType == typeof(long) ? TimeSpan.FromMinutes(2).Ticks : (object)TimeSpan.FromMinutes(2), committed);
           Ui.CheckNoErrors();
@@ -176,7 +163,7 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         DataGridViewCell cell = grid.Rows[0].Cells[0];
         Assert.Throws<NotSupportedException>(() => cell.FormattedValue);
 
-        InstallEditor(grid).Value = TimeSpan.FromMinutes(2);
+        Ui.InstallEditingControl(grid, new DataGridViewTimeSpanEditor()).Value = TimeSpan.FromMinutes(2);
         Assert.Throws<NotSupportedException>(() => cell.ParseFormattedValue("", cell.InheritedStyle, null, null));
       }
     }

@@ -109,6 +109,17 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
       Pump();
     }
 
+    /// <summary>
+    /// Mono's DataGridViewTextBoxCell.InitializeEditingControl puts a text box of its own in place of the
+    /// cell's editing control, so a grid here never hosts the library's; this installs it as Windows'
+    /// BeginEdit leaves it, for the cell to read the edited value back.
+    /// </summary>
+    public static T InstallEditingControl<T>(DataGridView grid, T editingControl) where T : Control
+    {
+      typeof(DataGridView).GetProperty("EditingControlInternal", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(grid, editingControl);
+      return editingControl;
+    }
+
     /// <summary>Fails with the first exception reported since the last check.</summary>
     public static void CheckNoErrors()
     {

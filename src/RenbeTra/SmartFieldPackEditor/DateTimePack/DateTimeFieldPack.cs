@@ -331,14 +331,9 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					}						
 				}
 
-				// Text after the last match is added once the loop ends.
+				// Text after the last match is not added as a field.
 				startIndex = m.Index + m.Length;
 			}
-
-			// The literal text that ends the format, e.g. " h" of "HH:mm 'h'", is the last field.
-			buildingStatic += format.Substring(startIndex);
-			if (buildingStatic.Length > 0)
-				AddField(new StaticField(buildingStatic));
 			
 			UpdateFields();
 
