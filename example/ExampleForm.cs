@@ -35,8 +35,9 @@ namespace RenbeTra.SmartFieldPackEditor.Example
       this.AddRow("FieldPackEditor", plain);
 
       DataGridView grid = new DataGridView { Size = new Size(320, 120) };
-      grid.Columns.Add(new TimeSpanEditorColumn { HeaderText = "Duration", Width = 130 });
-      grid.Columns.Add(new DateTimePickerColumn { HeaderText = "Date", Width = 130 });
+      grid.Columns.Add(new TimeSpanEditorColumn { HeaderText = "Duration", Width = 130, DefaultCellStyle = { Format = "H:M:S" } });
+      grid.Columns.Add(new DateTimePickerColumn { HeaderText = "Date", Width = 130, DefaultCellStyle = { Format = "dd/MM/yyyy" } });
+      grid.Rows.Add(TimeSpan.FromMinutes(90), DateTime.Today);
       this.AddRow("DataGridView", grid);
 
       Button calendar = new Button { Text = "MonthCalendar...", AutoSize = true };
