@@ -125,6 +125,21 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
+    public void Changing_the_culture_shows_the_new_names_and_keeps_the_value()
+    {
+      using (new TestLicence())
+      using (DateTimePicker picker = new DateTimePicker { Value = new DateTime(2026, 12, 14, 10, 30, 0) })
+      using (Ui.Show(picker))
+      {
+        picker.CultureInfo = new CultureInfo("ja-JP");
+
+        Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), picker.Value);
+        Assert.Contains("12月", picker.Text);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
     public void Time_zone_tokens_z_zz_and_zzz_each_give_a_field_showing_the_offset()
     {
       using (new TestLicence())

@@ -77,7 +77,7 @@ namespace RenbeTra.SmartFieldPackEditor
                     {
                         this.cultureInfo = value;
 
-                        this.Text = this.GetText();
+                        base.Text = this.GetText();
                         this.RecalcLayout();
 
                         // Fire event
