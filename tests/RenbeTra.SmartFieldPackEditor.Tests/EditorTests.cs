@@ -3,7 +3,6 @@ using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using RenbeTra.SmartFieldPackEditor.IpAddressPack;
 using Xunit;
@@ -26,14 +25,6 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     {
       Rectangle r = field.CurrentlyDisplayedAtRect;
       return new Point(r.Left + r.Width / 2, r.Top + r.Height / 2 + dy);
-    }
-
-    /// <summary>A mouse event as Windows dispatches it to the editor.</summary>
-    private static void Mouse(Control control, string name, Point point)
-    {
-      control.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
-        .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0) });
-      Ui.Pump();
     }
 
     /// <summary>An IDropDownContent as a program writes one; the test sets its Value as a user picks one.</summary>
@@ -173,9 +164,9 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         Ui.Click(editor, Centre(button));
         Assert.Equal(1, clicks);
 
-        Mouse(editor, "OnMouseDown", Centre(button));
-        Mouse(editor, "OnMouseMove", new Point(1, 1));
-        Mouse(editor, "OnMouseUp", new Point(1, 1));
+        Ui.Mouse(editor, "OnMouseDown", Centre(button));
+        Ui.Mouse(editor, "OnMouseMove", new Point(1, 1));
+        Ui.Mouse(editor, "OnMouseUp", new Point(1, 1));
         Assert.Equal(1, clicks);
         Ui.CheckNoErrors();
       }

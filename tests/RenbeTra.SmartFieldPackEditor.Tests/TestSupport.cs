@@ -103,9 +103,14 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
 
     public static void Click(Control control, Point point)
     {
-      MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
-      Call(control, "OnMouseDown", e);
-      Call(control, "OnMouseUp", e);
+      Mouse(control, "OnMouseDown", point);
+      Mouse(control, "OnMouseUp", point);
+    }
+
+    /// <summary>One left-button mouse event (OnMouseDown, OnMouseMove or OnMouseUp) at the point.</summary>
+    public static void Mouse(Control control, string name, Point point)
+    {
+      Call(control, name, new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0));
       Pump();
     }
 
