@@ -39,7 +39,7 @@ namespace Support
 
 		public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
 		{
-			if(destinationType == typeof(string))
+			if(destinationType == typeof(string) && value != null)
 			{
 				// Some shown strings are reached from two stored values, so reading and writing
 				// back can change the stored value.
@@ -60,7 +60,7 @@ namespace Support
 				if(value.Equals(StringTable.GetString(2656))) return StringTable.GetString(6107);
 				if(value.Equals(StringTable.GetString(2659)) || value.Equals(StringTable.GetString(2662))) return StringTable.GetString(6188);
 			}
-			// A non-string destination, or a value with no match, uses the base conversion.
+			// A non-string destination, a null value or a value with no match uses the base conversion.
 			return base.ConvertTo(context, culture, value, destinationType);
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Text;
 using RenbeTra.SmartFieldPackEditor.DateTimePack;
@@ -152,6 +153,20 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         data[0] ^= 1;
         context.licenseCode = LicenseCrypto.CombineToEncodedString(data, signature);
         Assert.False(context.IsLicenseValid(), context.licenseCode);
+      }
+    }
+
+    // The support code behind the controls that no editor's own tests reach.
+
+    [Fact]
+    public void PropertyGridShowsACustomFormatSetToNullAsEmpty()
+    {
+      using (new TestLicence())
+      using (DateTimePicker picker = new DateTimePicker())
+      {
+        picker.CustomFormat = null;
+        PropertyDescriptor property = TypeDescriptor.GetProperties(picker)["CustomFormat"];
+        Assert.Equal("", property.Converter.ConvertToString(property.GetValue(picker)));
       }
     }
   }
