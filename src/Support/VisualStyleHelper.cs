@@ -167,12 +167,17 @@ namespace Support {
 		}
 
         /// <summary>
-        /// Dropping the array without closing it forces every cached handle to reopen on the next
-        /// use.
+        /// Closing the cached handles and replacing the array forces every cached handle to reopen
+        /// on the next use.
         /// </summary>
         public static void ResetState() {
 			_isVerified = false;
 			_comCtlVersion = null;
+			foreach (ThemeHandle cached in cachedRenderers) {
+				if (cached.IsValid) {
+					NativeMethods.UxTheme.CloseThemeData(cached.Handle);
+				}
+			}
 			cachedRenderers = new ThemeHandle[s_classNames.Count];
 		}
 
@@ -328,7 +333,11 @@ namespace Support {
 		}
 
         public void DrawBackground(IntPtr hdc, int state, Rectangle bounds, Rectangle cliprectangle, DrawFlags options) {
-			// Unlike the other overloads, this one does not check AreThemesActive.
+			if (!AreThemesActive) {
+				// Do Nothing
+				return;
+			}
+
 			using (ThemeHandle handle = new ThemeHandle(this)) {
 				if (handle.IsValid) {
 					NativeMethods.NativePoint pOld;

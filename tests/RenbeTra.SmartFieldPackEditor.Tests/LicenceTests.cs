@@ -169,5 +169,26 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         Assert.Equal("", property.Converter.ConvertToString(property.GetValue(picker)));
       }
     }
+
+    [Fact]
+    public void ThemedBackgroundWithDrawFlagsIsSkippedWithoutThemes()
+    {
+      // The tests pump messages without a message loop, so the theme state is never set up.
+      using (new TestLicence())
+      using (Bitmap bitmap = new Bitmap(40, 20))
+      using (Graphics graphics = Graphics.FromImage(bitmap))
+      {
+        Rectangle bounds = new Rectangle(0, 0, 40, 20);
+        IntPtr hdc = graphics.GetHdc();
+        try
+        {
+          TextBoxParts.Edit.DrawBackground(hdc, 1, bounds, bounds, EdgeStyle.Sunken);
+        }
+        finally
+        {
+          graphics.ReleaseHdc(hdc);
+        }
+      }
+    }
   }
 }
