@@ -63,11 +63,12 @@ namespace Support
         }
         public override void Write(byte[] buffer, int offset, int count)
         {
+            byte[] inverted = new byte[count];
             for (int i = 0; i < count; i++)
             {
-                buffer[offset + i] = (byte)~buffer[offset + i];
+                inverted[i] = (byte)~buffer[offset + i];
             }
-            this.innerStream.Write(buffer, offset, count);
+            this.innerStream.Write(inverted, 0, count);
         }
     }
     class LicenseCrypto

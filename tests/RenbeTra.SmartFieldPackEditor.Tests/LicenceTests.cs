@@ -190,5 +190,20 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         }
       }
     }
+
+    [Fact]
+    public void InvertingStreamLeavesTheWrittenBufferAsItWas()
+    {
+      using (new TestLicence())
+      {
+        MemoryStream inner = new MemoryStream();
+        InvertingStream stream = new InvertingStream(inner);
+        byte[] buffer = { 0x00, 0x0F, 0xF0 };
+        stream.Write(buffer, 0, buffer.Length);
+        Assert.Equal(new byte[] { 0x00, 0x0F, 0xF0 }, buffer);
+        stream.Write(buffer, 0, buffer.Length);
+        Assert.Equal(new byte[] { 0xFF, 0xF0, 0x0F, 0xFF, 0xF0, 0x0F }, inner.ToArray());
+      }
+    }
   }
 }
