@@ -68,11 +68,11 @@ namespace Support
 								{							
 									Stream stm = thisAssembly.GetManifestResourceStream(resName);
 									byte[] buffer = ResourceDecompressor.DecodeResource(stm);
+									stm.Close();
 									using (FileStream fsStm = new FileStream(fileName, FileMode.Create, FileAccess.Write))
 									{
 										fsStm.Write(buffer, 0, buffer.Length);
 									}
-									stm.Close();
 								}
 							}
 						}
@@ -102,9 +102,10 @@ namespace Support
 			{
 				DirectoryInfo dirInfo = Directory.CreateDirectory(directory);
 
-				FileStream fsSat = new FileStream(finalFileName, FileMode.Create, FileAccess.Write);
-				fsSat.Write(data, 0, data.Length);
-				fsSat.Close();
+				using (FileStream fsSat = new FileStream(finalFileName, FileMode.Create, FileAccess.Write))
+				{
+					fsSat.Write(data, 0, data.Length);
+				}
 			}
 
 			return finalFileName;
@@ -119,16 +120,18 @@ namespace Support
 				Assembly objExecutingAssemblies = null;
 				string strAssemblyName = args.Name;
 				string resourceName2 = string.Empty;
+				string storedName = null;
 				foreach (string requestedAssembly in assemblyResourceNames.Keys)
 				{
-					// Matches a stored name that starts with the requested name.
-					if (requestedAssembly.StartsWith(strAssemblyName))
+					// Matches the stored name with the same simple name as the requested one.
+					if (GetShortName(requestedAssembly) == GetShortName(strAssemblyName))
 					{
 						objExecutingAssemblies = loadedAssemblies[requestedAssembly] as Assembly;
 						if (objExecutingAssemblies != null)
 							return objExecutingAssemblies;
 
 						resourceName2 = assemblyResourceNames[requestedAssembly] as string;
+						storedName = requestedAssembly;
 						break;
 					}
 				}
@@ -144,6 +147,7 @@ namespace Support
                     {
                         Stream stm = currentAssembly.GetManifestResourceStream(resourceName);
                         byte[] buffer = ResourceDecompressor.DecodeResource(stm);
+                        stm.Close();
                         byte[] pdbBuffer = null;
 
                         try
@@ -158,6 +162,7 @@ namespace Support
                                 {
                                     Stream pdbStream = currentAssembly.GetManifestResourceStream(pdbResourceName);
                                     pdbBuffer = ResourceDecompressor.DecodeResource(pdbStream);
+                                    pdbStream.Close();
                                 }
                             }
                         }
@@ -214,9 +219,8 @@ namespace Support
 							objExecutingAssemblies = Assembly.LoadFile(fileName);
 						}
 
-						// Cached under the requested name, which is not the key used by the lookup
-						// above.
-						loadedAssemblies[strAssemblyName] = objExecutingAssemblies;
+						// Cached under the stored name, the key the lookup above reads.
+						loadedAssemblies[storedName] = objExecutingAssemblies;
 						return objExecutingAssemblies;
 					}
 				}
