@@ -27,15 +27,18 @@ namespace Support
 		private static Assembly ResolveAssembly(object sender, ResolveEventArgs args)
 		{
 			// Resolves only names that start with the resource name built from this assembly, and
-			// loads that assembly from its own embedded stream.
+			// loads that assembly once from its own embedded stream, then answers with assemblyCache.
 			Assembly resAssembly = Assembly.GetExecutingAssembly();
 			string assemblyName = GetResourceAssemblyName(resAssembly);
 
 			if (args.Name.StartsWith(assemblyName))
 			{
+				if (assemblyCache != null)
+					return assemblyCache;
 				Stream asmStm = resAssembly.GetManifestResourceStream(assemblyName);
 				byte[] asmData = ResourceDecompressor.DecodeResource(asmStm);
-				return Assembly.Load(asmData);
+				asmStm.Close();
+				return assemblyCache = Assembly.Load(asmData);
 			}						
 
 			return null;
