@@ -48,7 +48,7 @@ public void SetValue(string key, string value) {
 	if (key == null) {
 		throw new System.ArgumentNullException(StringTable.GetString(9352));
 	}
-	// Values are saved at once, but RemoveValue does not call Save.
+	// Values are saved at once.
 	State.Values[key] = value;
 	State.Save();
 }
@@ -70,6 +70,7 @@ public void RemoveValue(string key) {
 		throw new System.ArgumentNullException(StringTable.GetString(9352));
 	}
 	State.Values.Remove(key);
+	State.Save();
 }
 // Removes all stored values.
 public void ClearValues() {
@@ -126,6 +127,7 @@ private void StopWorker() {
 		// Joining before nulling keeps the loop from reading a null stopSignal while it is still
 		// running.
 		workerThread.Join();
+		stopSignal.Close();
 		stopSignal = null;
 		workerThread = null;
 	}
