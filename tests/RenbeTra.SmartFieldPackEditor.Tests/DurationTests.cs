@@ -78,6 +78,13 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
+    public void PackWithoutLimitsParsesText()
+    {
+      using (new TestLicence())
+        Assert.Equal(new TimeSpan(2, 30, 0), new TimeSpanFieldPack("H:M").Parse("2:30"));
+    }
+
+    [Fact]
     public void ChangeValueAtFieldBoundsCarriesIntoTheNextField()
     {
       using (new TestLicence())

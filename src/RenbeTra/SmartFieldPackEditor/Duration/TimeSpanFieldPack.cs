@@ -505,9 +505,9 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 		{
 			try
 			{
-				// Parsing runs on a separate pack so this pack's value is never touched. The casts
-				// need MinValue and MaxValue to be set, or the parse fails.
-				TimeSpanFieldPack tsp = new TimeSpanFieldPack(this.CustomFormat, (TimeSpan)this.MinValue, (TimeSpan)this.MaxValue);
+				// Parsing runs on a separate pack so this pack's value is never touched. A MinValue
+				// or MaxValue left unset stands for no limit.
+				TimeSpanFieldPack tsp = new TimeSpanFieldPack(this.CustomFormat, (TimeSpan)(this.MinValue ?? TimeSpan.MinValue), (TimeSpan)(this.MaxValue ?? TimeSpan.MaxValue));
 				tsp.Value = TimeSpan.Zero;
 				foreach (Field field in tsp)
 				{
