@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using RenbeTra.SmartFieldPackEditor.Duration;
@@ -123,6 +125,49 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         editor.Value = 5400;
         editor.Value = "01:30";
         Assert.Equal(TimeSpan.FromMinutes(90), editor.Value);
+      }
+    }
+
+    [Fact]
+    public void PropertyGridPartsOfADurationRebuildIt()
+    {
+      using (new TestLicence())
+      using (TimeSpanEditor editor = new TimeSpanEditor { MaxDuration = new TimeSpan(2, 3, 4, 5, 6) })
+      {
+        PropertyDescriptor maxDuration = TypeDescriptor.GetProperties(editor)["MaxDuration"];
+        TypeConverter converter = maxDuration.Converter;
+        PropertyDescriptorCollection parts = converter.GetProperties(null, editor.MaxDuration, null);
+        Assert.Equal(new[] { "Days", "Hours", "Minutes", "Seconds", "Milliseconds" }, parts.Cast<PropertyDescriptor>().Select(p => p.Name));
+
+        Hashtable values = new Hashtable();
+        foreach (PropertyDescriptor part in parts)
+          values[part.Name] = part.GetValue(editor.MaxDuration);
+        values["Hours"] = 7;
+        maxDuration.SetValue(editor, converter.CreateInstance(null, values));
+        Assert.Equal(new TimeSpan(2, 7, 4, 5, 6), editor.MaxDuration);
+      }
+    }
+
+    [Fact]
+    public void NullTextOfTheCellWrittenToTheGridEditorClearsIt()
+    {
+      using (new TestLicence())
+      using (DataGridView grid = new DataGridView { AllowUserToAddRows = false })
+      {
+        TimeSpanEditorColumn column = new TimeSpanEditorColumn();
+        column.DefaultCellStyle.Format = "H:M:S";
+        column.CellTemplate.Style.NullValue = "none";
+        grid.Columns.Add(column);
+        grid.Rows.Add();
+        DataGridViewCell cell = grid.Rows[0].Cells[0];
+        Assert.Equal("none", cell.FormattedValue);
+
+        DataGridViewTimeSpanEditor editor = Ui.InstallEditingControl(grid, new DataGridViewTimeSpanEditor());
+        editor.ApplyCellStyleToEditingControl(cell.InheritedStyle);
+        editor.Value = TimeSpan.FromMinutes(2);
+        editor.EditingControlFormattedValue = cell.FormattedValue;
+        Assert.Null(editor.Value);
+        Assert.Equal(DBNull.Value, cell.ParseFormattedValue("", cell.InheritedStyle, null, null));
       }
     }
 

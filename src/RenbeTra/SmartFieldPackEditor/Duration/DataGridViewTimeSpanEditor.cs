@@ -29,8 +29,8 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
         {
             get
             {
-                // The grid receives NullString for a null or DBNull value; an empty string is read
-                // back as null in the setter.
+                // The grid receives NullString for a null or DBNull value; an empty string or the
+                // NullString is read back as null in the setter.
                 if (Value == null || Value == System.DBNull.Value)
                     return NullString;
                 return Text;
@@ -41,7 +41,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
                 // the grid.
                 if (value is string)
                 {
-                    if (((string)value).Length == 0)
+                    if (((string)value).Length == 0 || ((string)value).Equals(NullString))
                         this.Value = null;
                     else
                         this.Value = ((TimeSpanFieldPack)GetFieldPack(TimeSpanFieldPack.FieldPackName)).Parse((string)value);

@@ -94,14 +94,14 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
             // depend on.
             propsAll = new PropertyDescriptorCollection(props, false);
 
-            // Remove properties that we wish to replace with our custom ones
-            propsAll.Remove(propsAll["Days"]);
+            // Remove the read-only totals; the parts stay as the sub fields CreateInstance reads
+            propsAll.Remove(propsAll["TotalDays"]);
             // The indexer returns null for a name that is not present.
-            propsAll.Remove(propsAll["Hours"]);
-            propsAll.Remove(propsAll["Milliseconds"]);
-            propsAll.Remove(propsAll["Minutes"]);
-            propsAll.Remove(propsAll["Seconds"]);
-            // Ticks is removed with the part properties, so it never appears as a sub-field.
+            propsAll.Remove(propsAll["TotalHours"]);
+            propsAll.Remove(propsAll["TotalMilliseconds"]);
+            propsAll.Remove(propsAll["TotalMinutes"]);
+            propsAll.Remove(propsAll["TotalSeconds"]);
+            // Ticks is removed with the totals, so it never appears as a sub-field.
             propsAll.Remove(propsAll["Ticks"]);
 
             // Sort our new collection and return it back to our caller
