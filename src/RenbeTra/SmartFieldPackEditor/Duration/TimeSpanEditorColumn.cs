@@ -71,10 +71,10 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
             {
                 // Ensure that the cell used for the template is a TimeSpanEditorCell.
                 if (value != null &&
-                    !value.GetType().IsAssignableFrom(typeof(TimeSpanEditorCell)))
+                    !typeof(TimeSpanEditorCell).IsAssignableFrom(value.GetType()))
                 {
-                    // Rejects any template whose type is not TimeSpanEditorCell or a base type of
-                    // it; null is passed through so the template can be cleared.
+                    // Rejects any template whose type is not TimeSpanEditorCell or a type derived
+                    // from it; null is passed through so the template can be cleared.
                     throw new InvalidCastException(StringTable.GetString(3349));
                 }
                 // Cells read their settings back from the owning column by casting, so a foreign

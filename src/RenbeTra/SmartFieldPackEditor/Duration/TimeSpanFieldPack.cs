@@ -89,19 +89,19 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 		/// Indicates if the minute field is the most significant. 
 		/// It could be that if hours and days are not displayed in the editor's format.
 		/// </summary>
-		public bool MinuteIsMostSignificantField { get { return (hourField == null && minuteField != null); } }
+		public bool MinuteIsMostSignificantField { get { return (dayField == null && hourField == null && minuteField != null); } }
 
 		/// <summary>
 		/// Indicates if the second field is the most significant. 
 		/// It could be that if minutes, hours and days are not displayed in the editor's format.
 		/// </summary>
-		public bool SecondIsMostSignificantField { get { return (minuteField == null && secondField != null); } }
+		public bool SecondIsMostSignificantField { get { return (dayField == null && hourField == null && minuteField == null && secondField != null); } }
 
 		/// <summary>
 		/// Indicates if the precision field is the most significant. 
 		/// It could be that if seconds, minutes, hours and days are not displayed in the editor's format.
 		/// </summary>
-		public bool PrecisionIsMostSignificantField { get { return (secondField == null && precisionField != null); } }
+		public bool PrecisionIsMostSignificantField { get { return (dayField == null && hourField == null && minuteField == null && secondField == null && precisionField != null); } }
 
 		#endregion
 
@@ -188,7 +188,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 							case 'S':
 								secondField = new TimeSpanSecondField(token.Value);
 						AddField(secondField);
-						leadingTextFieldName = StaticFieldNamePrecision;
+						leadingTextFieldName = StaticFieldNameSeconds;
 								break;
 							case 'd':
 							case 'D':
@@ -527,7 +527,8 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 						if (!match.Success)
 							throw new FormatException("TimeSpan string is badly formatted according to the custom format.");
 						str = str.Substring(match.Value.Length);
-						tsp.ComputeAndSetValueFromField(field, ((NumericField)field).Parse(match.Value));
+						if (!tsp.ComputeAndSetValueFromField(field, ((NumericField)field).Parse(match.Value)))
+							throw new FormatException("TimeSpan string is badly formatted according to the custom format.");
 					}
 					// Parsing stops once the input is used up. Later fields keep the zero they
 					// started with.
