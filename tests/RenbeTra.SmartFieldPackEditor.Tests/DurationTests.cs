@@ -64,6 +64,21 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
+    public void MinutesAsMostSignificantFieldTakeATypedTotalUnderTheDefaultMaxDuration()
+    {
+      using (new TestLicence())
+      using (TimeSpanEditor editor = CustomEditor("M:S"))
+      using (Ui.Show(editor))
+      {
+        editor.SelectFirstEditableField();
+        Ui.Type(editor, "90");
+        editor.CommitChanges();
+        Assert.Equal(TimeSpan.FromMinutes(90), editor.Value);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
     public void CustomFormatShowsQuotedLiteralsAndEscapedLetters()
     {
       using (new TestLicence())

@@ -229,9 +229,9 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 			}
 			if (MaxValue != null)
 			 {
-			  	// Only the most significant field gets MaxValue as a total count in its own unit.
-			  	// For example, a maximum of 1 day 2 hours with no day field gives hours 26 and
-			  	// MaxChars 2.
+			  	// Only the most significant field gets MaxValue as a total count in its own unit,
+			  	// at most int.MaxValue. For example, a maximum of 1 day 2 hours with no day field
+			  	// gives hours 26 and MaxChars 2.
 			  	TimeSpan maxTimeSpan = (TimeSpan)MaxValue;
 				if (HourIsMostSignificantField)
 				{
@@ -240,17 +240,17 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 				}
 				else if (MinuteIsMostSignificantField)
 				{
-					((TimeSpanMinuteField)minuteField).MaxValue = (int)maxTimeSpan.TotalMinutes;
-					((TimeSpanMinuteField)minuteField).MaxChars = ((int)maxTimeSpan.TotalMinutes).ToString().Length;
+					((TimeSpanMinuteField)minuteField).MaxValue = (int)Math.Min(maxTimeSpan.TotalMinutes, int.MaxValue);
+					((TimeSpanMinuteField)minuteField).MaxChars = ((int)Math.Min(maxTimeSpan.TotalMinutes, int.MaxValue)).ToString().Length;
 				}
 				else if (SecondIsMostSignificantField)
 				{
-					((TimeSpanSecondField)secondField).MaxValue = (int)maxTimeSpan.TotalSeconds;
-					((TimeSpanSecondField)secondField).MaxChars = ((int)maxTimeSpan.TotalSeconds).ToString().Length;
+					((TimeSpanSecondField)secondField).MaxValue = (int)Math.Min(maxTimeSpan.TotalSeconds, int.MaxValue);
+					((TimeSpanSecondField)secondField).MaxChars = ((int)Math.Min(maxTimeSpan.TotalSeconds, int.MaxValue)).ToString().Length;
 				}
 				else if (PrecisionIsMostSignificantField)
 				{
-					precisionField.MaxValue = (int)maxTimeSpan.Ticks ;
+					precisionField.MaxValue = (int)Math.Min(maxTimeSpan.Ticks / Math.Pow(10, 7 - precisionSize), int.MaxValue);
 				}
 				else if (dayField != null)
 				{
