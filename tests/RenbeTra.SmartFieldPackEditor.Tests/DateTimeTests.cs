@@ -140,6 +140,42 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
+    public void Literal_text_after_the_last_token_is_shown()
+    {
+      using (new TestLicence())
+      {
+        DateTimePicker picker = ShowPicker("HH:mm 'h'.", new DateTime(2024, 1, 10, 8, 5, 9));
+
+        Assert.Equal("08:05 h.", picker.Text);
+        picker.FindForm().Dispose();
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void Round_trip_format_o_gives_every_date_and_time_field()
+    {
+      using (new TestLicence())
+      {
+        DateTime value = new DateTime(2024, 1, 10, 8, 5, 9).AddTicks(1234567);
+        DateTimePicker picker = ShowPicker("o", value);
+
+        Assert.Equal(new[] { typeof(YearField), typeof(MonthField), typeof(DayOfMonthField), typeof(HourField), typeof(MinuteField),
+          typeof(SecondField), typeof(SecondFractionField), typeof(DateKindField) }, FieldTypes(picker));
+        Assert.EndsWith(value.ToString("o").Substring(4), picker.Text);
+        picker.FindForm().Dispose();
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void Single_character_12_hour_format_shows_afternoon_hours_from_1_to_12()
+    {
+      Assert.Equal("3", new HourField("%h").GetText(15));
+      Assert.Equal("12", new HourField("%h").GetText(0));
+    }
+
+    [Fact]
     public void Time_zone_tokens_z_zz_and_zzz_each_give_a_field_showing_the_offset()
     {
       using (new TestLicence())

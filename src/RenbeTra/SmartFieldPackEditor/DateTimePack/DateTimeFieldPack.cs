@@ -173,7 +173,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			else if(format == "U")
 				format = CultureInfo.DateTimeFormat.FullDateTimePattern;
 			else if(format == "o" || format == "O")
-				format = CultureInfo.DateTimeFormat.YearMonthPattern;
+				format = "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fffffffK";
 			else if(format.Length == 2)
 				if(format[0] == '%')
 					format = format.Substring(1);
@@ -331,9 +331,14 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					}						
 				}
 
-				// Text after the last match is not added as a field.
+				// Text after the last match is added once the loop ends.
 				startIndex = m.Index + m.Length;
 			}
+
+			// The literal text that ends the format, e.g. " h" of "HH:mm 'h'", is the last field.
+			buildingStatic += format.Substring(startIndex);
+			if (buildingStatic.Length > 0)
+				AddField(new StaticField(buildingStatic));
 			
 			UpdateFields();
 

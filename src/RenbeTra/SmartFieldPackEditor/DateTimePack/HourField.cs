@@ -64,7 +64,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 
 			// 12-hour formats map 0 to 12 and 13..23 to 1..11, for example 0 gives 12 and 15 gives
 			// 3.
-			if (CustomFormat == "hh" || CustomFormat == "h" || CustomFormat == "12")
+			if (CustomFormat == "hh" || CustomFormat == "h" || CustomFormat == "%h")
 			{
 				if (realValue == 0)
 					realValue = 12;
