@@ -209,6 +209,23 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
+    public void Up_on_a_zero_significant_fraction_steps_it_to_one_tenth()
+    {
+      using (new TestLicence())
+      {
+        DateTimePicker picker = ShowPicker("ss.FFF", new DateTime(2024, 1, 10, 8, 5, 9));
+        Assert.Equal("09.*", picker.Text);
+
+        Ui.Press(picker, Keys.Right);
+        Ui.Press(picker, Keys.Up);
+        Assert.Equal(new DateTime(2024, 1, 10, 8, 5, 9, 100), picker.Value);
+        Assert.Equal("09.1", picker.Text);
+        picker.FindForm().Dispose();
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
     public void Grid_DateTime_cell_commits_the_edited_value()
     {
       using (new TestLicence())

@@ -133,7 +133,8 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				}
 				else
 				{
-					nextValue = Int32.Parse(Text);
+					// Taken from the value, since Text shows zero as "*".
+					nextValue = (int)((int)Value / d);
 					nextValue++;
 				}
 
