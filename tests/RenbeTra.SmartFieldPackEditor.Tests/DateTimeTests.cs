@@ -247,6 +247,30 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
       }
     }
 
+    [Theory]
+    [InlineData("de-DE", "d")]
+    [InlineData("en-US", "yyyyMMdd")]
+    public void Grid_text_written_back_to_the_editing_control_is_read_with_the_cell_culture_and_format(string culture, string format)
+    {
+      using (new TestLicence())
+      using (DataGridView grid = new DataGridView { AllowUserToAddRows = false })
+      {
+        grid.Columns.Add(new DateTimePickerColumn { DefaultCellStyle = { Format = format, FormatProvider = new CultureInfo(culture) } });
+        grid.Rows.Add(new DateTime(2024, 4, 3));
+        using (Ui.Show(grid))
+        {
+          DataGridViewCell cell = grid.Rows[0].Cells[0];
+          DataGridViewDateTimePicker picker = Ui.InstallEditingControl(grid, new DataGridViewDateTimePicker());
+          picker.ApplyCellStyleToEditingControl(cell.InheritedStyle);
+
+          picker.EditingControlFormattedValue = cell.FormattedValue;
+
+          Assert.Equal(new DateTime(2024, 4, 3), picker.Value);
+          Ui.CheckNoErrors();
+        }
+      }
+    }
+
     [Fact]
     public void Empty_formatted_value_of_the_grid_editing_control_gives_null()
     {

@@ -46,12 +46,13 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			{
 				if (value is string)
 				{
-					// An empty string clears the value; other strings go to DateTime.Parse, which
-					// throws on text it cannot read.
+					// An empty string clears the value; other strings are read with the picker's
+					// format and culture, those of the cell style, else with its culture alone,
+					// which throws on text it cannot read.
 					if ((value as string).Length == 0)
 						this.Value = null;
 					else
-						this.Value = DateTime.Parse((string)value);
+						this.Value = DateTime.TryParseExact((string)value, this.CustomFormat, this.CultureInfo, DateTimeStyles.None, out DateTime parsed) ? parsed : DateTime.Parse((string)value, this.CultureInfo);
 				}
 			}
 		}
