@@ -1768,15 +1768,16 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       else if (m.Msg == WM_NCCALCSIZE )
       {
         // The first rectangle comes in as the window rectangle; the draw manager shrinks it to the
-        // client area, and it is written back before default processing.
-        Win32Calls.NCCALCSIZE_PARAMS par = (Win32Calls.NCCALCSIZE_PARAMS)Marshal.PtrToStructure( m.LParam, typeof( Win32Calls.NCCALCSIZE_PARAMS ) );
-        Rectangle r = new Rectangle(par.rgrc0.Left, par.rgrc0.Top, par.rgrc0.Right - par.rgrc0.Left, par.rgrc0.Bottom - par.rgrc0.Top);
+        // client area, and it is written back before default processing. Only that rectangle is
+        // read and written: with wParam FALSE, lParam points to a single RECT.
+        Win32Calls.RECT rgrc0 = (Win32Calls.RECT)Marshal.PtrToStructure( m.LParam, typeof( Win32Calls.RECT ) );
+        Rectangle r = new Rectangle(rgrc0.Left, rgrc0.Top, rgrc0.Right - rgrc0.Left, rgrc0.Bottom - rgrc0.Top);
         this.drawManager.NcCalcSize(ref r);
-        par.rgrc0.Left = r.X;
-        par.rgrc0.Right = r.X + r.Width;
-        par.rgrc0.Top = r.Y;
-        par.rgrc0.Bottom = r.Y + r.Height;
-        Marshal.StructureToPtr(par, m.LParam, false);
+        rgrc0.Left = r.X;
+        rgrc0.Right = r.X + r.Width;
+        rgrc0.Top = r.Y;
+        rgrc0.Bottom = r.Y + r.Height;
+        Marshal.StructureToPtr(rgrc0, m.LParam, false);
       }
       base.WndProc(ref m);
     }
