@@ -759,8 +759,9 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			}
 
 			// Text is parsed first with the active format and culture. If that fails, a general
-			// culture-aware parse is tried and Text is rebuilt from the resulting value. If both
-			// fail, the input is discarded and nothing changes.
+			// culture-aware parse is tried. Either way Text is rebuilt from the resulting value, so
+			// a date the Value setter ignores leaves Text as it was. If both fail, the input is
+			// discarded and nothing changes.
 			set
 			{
 				try
@@ -769,7 +770,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					// parsed.
 					this.Value=(value == null || value.Length == 0 || value.Equals(this.NullString))?null:
 						(object)DateTime.ParseExact(value, this.dateTimeField.CustomFormat, dateTimeField.CultureInfo);
-					base.Text=value;
+					base.Text=this.GetText();
 				}
 				catch (Exception)
 				{

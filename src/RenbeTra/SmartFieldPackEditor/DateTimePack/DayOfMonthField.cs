@@ -43,6 +43,8 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			}
 			set
 			{
+				if (OwnerFieldPack != null)
+					OwnerFieldPack.ValueChanged -= new EventHandler(owner_ValueChanged);
 				base.OwnerFieldPack = value;
 
 				UpdateRange();

@@ -826,7 +826,9 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       {
         // The manager gets a back reference to this control and can ask for a new size.
         // SWP_FRAMECHANGED makes Windows send WM_NCCALCSIZE again, so the new manager's border is
-        // applied.
+        // applied. The previous manager can no longer ask for one.
+        if (this.drawManager != null)
+          this.drawManager.NonClientAreaMustBeResized -= new EventHandler(this.OnNonClientAreaMustBeResized);
         this.drawManager = value;
         this.drawManager.Calendar = this;
         this.drawManager.NonClientAreaMustBeResized += new EventHandler(this.OnNonClientAreaMustBeResized);

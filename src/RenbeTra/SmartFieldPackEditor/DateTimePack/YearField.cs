@@ -27,10 +27,15 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       get => base.OwnerFieldPack;
       set
       {
+        if (this.OwnerFieldPack != null)
+        {
+          this.OwnerFieldPack.ValueChanged -= new EventHandler(this.OnOwnerValueChanged);
+          this.OwnerFieldPack.MinValueChanged -= new EventHandler(this.OnOwnerMinValueChanged);
+          this.OwnerFieldPack.MaxValueChanged -= new EventHandler(this.OnOwnerMaxValueChanged);
+        }
         base.OwnerFieldPack = value;
         this.UpdateBounds();
-        // Handlers are added on each assignment and never removed, so reassigning the owner stacks
-        // them up.
+        // The handlers move from the previous owner to the new one.
         this.OwnerFieldPack.ValueChanged += new EventHandler(this.OnOwnerValueChanged);
         this.OwnerFieldPack.MinValueChanged += new EventHandler(this.OnOwnerMinValueChanged);
         this.OwnerFieldPack.MaxValueChanged += new EventHandler(this.OnOwnerMaxValueChanged);
