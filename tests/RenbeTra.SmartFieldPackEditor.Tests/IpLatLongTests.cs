@@ -69,6 +69,20 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
       }
     }
 
+    [Fact]
+    public void ClearedAddressReadsAsZeroAndTextStillAppliesAfterANullText()
+    {
+      using (new TestLicence())
+      using (IpAddressEditor editor = new IpAddressEditor())
+      {
+        editor.SetAddress(10, 0, 0, 1);
+        Record.Exception(() => editor.Text = null);
+        editor.Text = "";
+        Assert.Null(editor.Value);
+        Assert.Equal(0u, editor.GetAddress());
+      }
+    }
+
     private static void TypeDegMinSec(LatLongEditor editor, string degrees, string minutes, string seconds)
     {
       Ui.Press(editor, Keys.Right);
@@ -111,6 +125,72 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         editor.SelectedField = longitude.GetField(LatLongDegreeField.FieldName);
         Ui.Type(editor, "195");
         Assert.Equal(180m, editor.Longitude);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void TypedCoordinatesSurviveARebuildOfThePacks()
+    {
+      using (new TestLicence())
+      using (LatLongEditor editor = new LatLongEditor { LatitudeVisibility = true, LongitudeVisibility = true })
+      using (Ui.Show(editor))
+      {
+        editor.SelectedField = editor.GetFieldPack(0).GetField(LatLongDegreeField.FieldName);
+        Ui.Type(editor, "45");
+        editor.CommitChanges();
+        editor.SelectedField = editor.GetFieldPack(2).GetField(LatLongDegreeField.FieldName);
+        Ui.Type(editor, "120");
+        editor.CommitChanges();
+
+        editor.LongitudeVisibility = false;
+        Assert.Equal(45m, editor.Latitude);
+        editor.LongitudeVisibility = true;
+        Assert.Equal(45m, editor.Latitude);
+        Assert.Equal(120m, editor.Longitude);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void KeySettingsMadeDuringInitialisationReachThePacks()
+    {
+      using (new TestLicence())
+      using (LatLongEditor editor = new LatLongEditor())
+      {
+        editor.BeginInit();
+        editor.LatitudeVisibility = true;
+        editor.LongitudeVisibility = true;
+        editor.LatitudeAcceptsDeleteKey = true;
+        editor.LongitudeAcceptsBackSpaceKey = true;
+        editor.EndInit();
+        using (Ui.Show(editor))
+        {
+          editor.SelectedField = editor.GetFieldPack(0).GetField(LatLongDegreeField.FieldName);
+          Ui.Press(editor, Keys.Delete);
+          Assert.Null(editor.Latitude);
+          editor.SelectedField = editor.GetFieldPack(2).GetField(LatLongDegreeField.FieldName);
+          Ui.Press(editor, Keys.Back);
+          Assert.Null(editor.Longitude);
+          Ui.CheckNoErrors();
+        }
+      }
+    }
+
+    [Fact]
+    public void LatitudeOutsideTheDecimalRangeBecomesNullAndTypingStillWorks()
+    {
+      using (new TestLicence())
+      using (LatLongEditor editor = new LatLongEditor { LatitudeVisibility = true })
+      using (Ui.Show(editor))
+      {
+        editor.Latitude = 1e30;
+        Assert.Null(editor.Latitude);
+        editor.Latitude = 10m;
+        editor.SelectedField = editor.GetFieldPack(0).GetField(LatLongDegreeField.FieldName);
+        Ui.Type(editor, "20");
+        editor.CommitChanges();
+        Assert.Equal(20m, editor.Latitude);
         Ui.CheckNoErrors();
       }
     }

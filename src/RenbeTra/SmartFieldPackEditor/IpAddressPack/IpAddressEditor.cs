@@ -182,29 +182,34 @@ namespace RenbeTra.SmartFieldPackEditor.IpAddressPack
                 if (this.isSettingText)
                     return;
                 this.isSettingText = true;
-
-                if (value.Length == 0 || value.Equals(this.NullString)) {
-                    Value = null;
-                    base.Text = value;
+                try
+                {
+                    if (value.Length == 0 || value.Equals(this.NullString)) {
+                        Value = null;
+                        base.Text = value;
+                        if (!this.isSettingValue)
+                            this.textWasSet = true;
+                    }
+                    Regex addressRegex = new Regex(StringTable.GetString(0x892));
+                    System.Text.RegularExpressions.MatchCollection matches = addressRegex.Matches(value);
+                    if (matches.Count == 1)
+                    {
+                        uint address = 0;
+                        address += Convert.ToUInt32(matches[0].Groups[1].Value) << 24;
+                        address += Convert.ToUInt32(matches[0].Groups[2].Value) << 16;
+                        address += Convert.ToUInt32(matches[0].Groups[3].Value) << 8;
+                        address += Convert.ToUInt32(matches[0].Groups[4].Value);
+                        this.Value = address;
+                        base.Text = value;
+                    }
+                    else Value = null;
                     if (!this.isSettingValue)
                         this.textWasSet = true;
                 }
-                Regex addressRegex = new Regex(StringTable.GetString(0x892));
-                System.Text.RegularExpressions.MatchCollection matches = addressRegex.Matches(value);
-                if (matches.Count == 1)
+                finally
                 {
-                    uint address = 0;
-                    address += Convert.ToUInt32(matches[0].Groups[1].Value) << 24;
-                    address += Convert.ToUInt32(matches[0].Groups[2].Value) << 16;
-                    address += Convert.ToUInt32(matches[0].Groups[3].Value) << 8;
-                    address += Convert.ToUInt32(matches[0].Groups[4].Value);
-                    this.Value = address;
-                    base.Text = value;
+                    this.isSettingText = false;
                 }
-                else Value = null;
-                if (!this.isSettingValue)
-                    this.textWasSet = true;
-                this.isSettingText = false;
             }
         }
 
@@ -256,11 +261,11 @@ namespace RenbeTra.SmartFieldPackEditor.IpAddressPack
         /// <summary>
         /// Will get the address as UInt32 value.
         /// </summary>
-        /// <returns>Returns the current address.</returns>
+        /// <returns>Returns the current address, 0 when no address is set.</returns>
         [CLSCompliant(false)]
         public uint GetAddress()
         {
-            return (uint)this.Value;
+            return Convert.ToUInt32(this.Value);
         }
 
         /// <summary>

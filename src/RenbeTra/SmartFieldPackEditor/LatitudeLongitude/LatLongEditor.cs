@@ -224,6 +224,8 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
                 mLatFP.FixedWidth = false;
                 mLatFP.Value = mLatitude;
                 mLatFP.NullString = this.LatitudeNullString;
+                mLatFP.AcceptsDeleteKey = mLatitudeAcceptsDeleteKey;
+                mLatFP.AcceptsBackSpaceKey = mLatitudeAcceptsBackspaceKey;
                 mLatFP.SeparatorWidth = 0;
             }
             if (mLongitudeVisibility)
@@ -246,10 +248,13 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
                 mLongFP.FixedWidth = false;
                 mLongFP.Value = mLongitude;
                 mLongFP.NullString = this.LongitudeNullString;
+                mLongFP.AcceptsDeleteKey = mLongitudeAcceptsDeleteKey;
+                mLongFP.AcceptsBackSpaceKey = mLongitudeAcceptsBackspaceKey;
             }
         }
         void mLongFP_ValueChanged(object sender, EventArgs e)
         {
+            mLongitude = ((FieldPack)sender).Value;
             OnLongitudeChanged((FieldPack)sender, e);
         }
         protected virtual void OnLongitudeChanged(FieldPack fieldPack,  EventArgs eventargs)
@@ -261,6 +266,7 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
         }
         void mLatFP_ValueChanged(object sender, EventArgs e)
         {
+            mLatitude = ((FieldPack)sender).Value;
             OnLatitudeChanged( (FieldPack)sender, e);
         }
         protected virtual void OnLatitudeChanged(FieldPack fieldPack, EventArgs eventargs)

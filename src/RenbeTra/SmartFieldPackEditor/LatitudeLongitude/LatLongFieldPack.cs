@@ -106,7 +106,7 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
                             // throwing.
                             valueToSet = Convert.ToDecimal(value);
                         }
-                        catch (System.FormatException) 
+                        catch (System.Exception e) when (e is System.FormatException || e is System.InvalidCastException || e is System.OverflowException)
                         {
                              valueToSet = null;            
                         }
@@ -270,15 +270,16 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
             // The update bracket stops the Value setter from calling UpdateFields while this field
             // edit is in progress.
             BeginUpdateFields();
-            // An out-of-range result is dropped. Neither the edited field nor Value changes, yet
-            // the method still returns true.
-            if ( newValue >=  Convert.ToDecimal(MinValue) && newValue <= Convert.ToDecimal(MaxValue ))
+            // An out-of-range result is dropped. Neither the edited field nor Value changes, and
+            // the method returns false.
+            bool isValid = newValue >=  Convert.ToDecimal(MinValue) && newValue <= Convert.ToDecimal(MaxValue );
+            if (isValid)
             {
                 editedField.Value = value;
                 this.Value = newValue;
             }
             EndUpdateFields();
-			return true;
+			return isValid;
 		}
 
 		/// <summary>
