@@ -95,6 +95,22 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     }
 
     [Fact]
+    public void TextAfterTheLastTokenIsShownAndParsed()
+    {
+      using (new TestLicence())
+      using (TimeSpanEditor editor = CustomEditor("H\\h M' min'"))
+      using (Ui.Show(editor))
+      {
+        editor.Value = new TimeSpan(1, 5, 0);
+        Assert.Equal("1h 5 min", editor.Text);
+
+        editor.Text = "2h 7 min";
+        Assert.Equal(new TimeSpan(2, 7, 0), editor.Value);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
     public void PackWithoutLimitsParsesText()
     {
       using (new TestLicence())

@@ -227,6 +227,9 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 				// here.
 				lastPos = token.Index + token.Length;
 			}
+			// The text that ends the format, e.g. " min" of "M' min'", is the last field.
+			if (leadingText.Length > 0 || customFormat.Length > lastPos)
+				AddField(new StaticField(leadingText + customFormat.Substring(lastPos), leadingTextFieldName));
 			if (MaxValue != null)
 			 {
 			  	// Only the most significant field gets MaxValue as a total count in its own unit,
