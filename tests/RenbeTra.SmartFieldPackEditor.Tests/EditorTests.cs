@@ -3,6 +3,7 @@ using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using RenbeTra.SmartFieldPackEditor.IpAddressPack;
 using Xunit;
@@ -390,6 +391,157 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
         editor.RemoveButton(stop);
         Assert.Null(Buttons(editor));
         Assert.NotNull(editor.GetFieldPack(CheckBoxFieldPack.FieldPackName));
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void TogglingTheTextBoxButtonCheckBoxAndTextBoxRemovesEachTimeTheRightPack()
+    {
+      using (new TestLicence())
+      using (IpAddressEditor editor = new IpAddressEditor { ShowTextBoxButton = true })
+      using (Ui.Show(editor))
+      {
+        editor.ShowCheckBox = true;
+        editor.ShowTextBoxButton = false;
+        Assert.Null(Buttons(editor));
+        Assert.NotNull(editor.GetFieldPack(CheckBoxFieldPack.FieldPackName));
+
+        editor.ShowCheckBox = false;
+        editor.ShowTextBoxButton = true;
+        editor.ShowTextBox = true;
+        editor.ShowCheckBox = true;
+        editor.ShowTextBox = false;
+        Assert.Null(editor.GetFieldPack(TextboxFieldPack.FieldPackName));
+        Assert.True(Address(editor).Visible);
+
+        editor.ShowTextBox = true;
+        editor.ShowCheckBox = false;
+        editor.ShowTextBox = false;
+        Assert.Null(editor.GetFieldPack(TextboxFieldPack.FieldPackName));
+        Assert.Equal(2, editor.Count);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void ACheckBoxPackCanBeUncheckedBeforeItJoinsAnEditor()
+    {
+      using (new TestLicence())
+      using (FieldPackEditor editor = new FieldPackEditor())
+      using (Ui.Show(editor))
+      {
+        CheckBoxFieldPack box = new CheckBoxFieldPack();
+        box.Value = false;
+        editor.AddFieldPack(box);
+        Assert.False((bool)box.Value);
+        editor.Refresh();
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void APackWorksWithoutAnEditorAndCanBeTakenOutOfOne()
+    {
+      using (new TestLicence())
+      using (FieldPackEditor editor = new FieldPackEditor())
+      using (Ui.Show(editor))
+      {
+        IpAddrSegmentFieldPack pack = new IpAddrSegmentFieldPack { NullString = "(none)" };
+        Assert.Equal("(none)", pack.EmptyFieldPack.Text);
+        editor.AddFieldPack(pack);
+        editor.Refresh();
+        Ui.CheckNoErrors();
+
+        editor.RemoveFieldPack(0);
+        pack.OwnerEditor = null;
+        editor.Font = new Font(editor.Font, FontStyle.Bold);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void AnchoredAndTabableCanBeTurnedOffAgain()
+    {
+      using (new TestLicence())
+      using (FieldPackEditor editor = new FieldPackEditor { Width = 300, TabKeyNavigationMode = FieldPackEditor.TabKeyNavigationModes.EachPack })
+      using (Ui.Show(editor))
+      {
+        IpAddrSegmentFieldPack first = new IpAddrSegmentFieldPack();
+        IpAddrSegmentFieldPack second = new IpAddrSegmentFieldPack();
+        editor.AddFieldPack(first);
+        editor.AddFieldPack(second);
+        first.Value = 0u;
+        second.Value = 0u;
+
+        first.Anchored = true;
+        first.Anchored = false;
+        editor.RecalcLayout();
+        editor.SelectFirstEditableField();
+        Assert.Same(first.GetField(0), editor.SelectedField);
+
+        second.Tabable = false;
+        Ui.Press(editor, Keys.Tab);
+        Assert.Same(first, editor.SelectedField.OwnerFieldPack);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void TabInPackModeWithNothingSelectedLeavesTheEditor()
+    {
+      using (new TestLicence())
+      using (FieldPackEditor editor = new FieldPackEditor { TabKeyNavigationMode = FieldPackEditor.TabKeyNavigationModes.EachPack })
+      using (Ui.Show(editor))
+      {
+        FieldPack label = new FieldPack { IsValued = false, IsNull = false };
+        label.AddField(new StaticField("no input"));
+        editor.AddFieldPack(label);
+        Assert.Null(editor.SelectedField);
+        Ui.Press(editor, Keys.Tab);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void TheWheelLeavesAReadOnlyFieldAlone()
+    {
+      using (new TestLicence())
+      using (IpAddressEditor editor = new IpAddressEditor { Value = 0x01020304u })
+      using (Ui.Show(editor))
+      {
+        Octet(editor, 1).ReadOnly = true;
+        Ui.Click(editor, Centre(Octet(editor, 1)));
+        Assert.Same(Octet(editor, 1), editor.SelectedField);
+        typeof(Control).GetMethod("OnMouseWheel", BindingFlags.Instance | BindingFlags.NonPublic)
+          .Invoke(editor, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120) });
+        Assert.Equal(0x01020304u, editor.Value);
+        Ui.CheckNoErrors();
+      }
+    }
+
+    [Fact]
+    public void F4OnAnOpenDropDownKeepsItOpenOnceAndItClosesCleanly()
+    {
+      using (new TestLicence())
+      using (FieldPackEditor editor = new FieldPackEditor { ShowDropDown = true })
+      using (Ui.Show(editor))
+      {
+        DroppingAddressPack pack = new DroppingAddressPack { CanBeEditedWithDropDown = true };
+        editor.AddFieldPack(pack);
+        pack.Value = 0u;
+        DropDownContainer container = null;
+        int dropped = 0;
+        editor.DropDown += (sender, e) => { container = e.DropDownContainer; dropped++; };
+        DropDownButtonField button = (DropDownButtonField)Buttons(editor).GetField(DropDownButtonField.FieldName);
+
+        button.OnKeyDown(new KeyEventArgs(Keys.F4));
+        button.OnKeyDown(new KeyEventArgs(Keys.F4));
+        Assert.Equal(1, dropped);
+        container.DropDownContent.Value = 0x0A000001u;
+        container.FireMustBeClosedEvent(true);
+        Assert.Equal(0x0A000001u, pack.Value);
+        Assert.False(button.IsDroppedDown());
         Ui.CheckNoErrors();
       }
     }

@@ -77,7 +77,9 @@ namespace RenbeTra.SmartFieldPackEditor
                 if (m_Value != (bool)value)
                 {
                     m_Value = (bool)value;
-                    m_CheckboxField.Value = m_Value;
+                    // Before an owner editor is assigned there is no field yet.
+                    if (m_CheckboxField != null)
+                        m_CheckboxField.Value = m_Value;
                     
                     if (CheckedChanged != null)
                     {

@@ -23,7 +23,8 @@ namespace RenbeTra.SmartFieldPackEditor
                 // Handlers are attached here because the checkbox field exists only after the base
                 // setter creates it.
                 GetField(0).ValueChanged += new Field.ValueChangedEventHandler(DisablingCheckBoxFieldPack_ValueChanged);
-                OwnerEditor.FieldPackRemoving +=new FieldPackEditor.FieldPackRemovingEventHandler(DisablingCheckBoxFieldPack_FieldPackRemoving);
+                if (OwnerEditor != null)
+                    OwnerEditor.FieldPackRemoving +=new FieldPackEditor.FieldPackRemovingEventHandler(DisablingCheckBoxFieldPack_FieldPackRemoving);
             }
         }
 

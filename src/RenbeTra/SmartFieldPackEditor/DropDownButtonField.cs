@@ -162,9 +162,9 @@ namespace RenbeTra.SmartFieldPackEditor
 			// modifiers.
 			if(e.KeyCode == Keys.F4 || e.KeyCode == Keys.Down && e.Modifiers == Keys.Alt)
 			{
-				// Unlike a mouse release, the keyboard path does not check IsDroppedDown before
-				// opening.
-				RunButton();
+				// As on a mouse release, nothing opens while the drop-down is already open.
+				if (!IsDroppedDown())
+					RunButton();
 			}
 		}
 		#endregion //Event Handlers

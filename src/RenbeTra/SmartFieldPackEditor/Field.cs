@@ -719,10 +719,13 @@ namespace RenbeTra.SmartFieldPackEditor
 		#region Mouse management
 
 		/// <summary>
-		/// Unlike OnKeyDown, this does not check ReadOnly.
+		/// Like OnKeyDown, this leaves a read-only field alone.
 		/// </summary>
 		public virtual void OnMouseWheel(MouseEventArgs e)
 		{
+			if (ReadOnly)
+				return;
+
 			EditionInProgress = false;
 
 			// One step per 120 units of wheel delta; smaller deltas are dropped by integer

@@ -126,8 +126,7 @@ namespace RenbeTra.SmartFieldPackEditor
         public virtual bool Anchored
         {
             get { return datAnchored; }
-            // Assigning any value, including false, sets this to true.
-            set { datAnchored = true; }
+            set { datAnchored = value; }
         }
 
         #endregion
@@ -150,8 +149,14 @@ namespace RenbeTra.SmartFieldPackEditor
                 // The empty field is re-attached to this pack every time the owner changes.
                 this.EmptyField.OwnerFieldPack = this;
 
+                // The cached empty pack holds the old owner, so it is dropped and rebuilt lazily
+                // on the next access.
+                if (datEmptyFieldPack != null)
+                    this.ResetEmptyFieldPack();
+
                 // Listens if the font of the editor changed
-                datOwnerEditor.FontChanged += new EventHandler(editor_FontChanged);
+                if (datOwnerEditor != null)
+                    datOwnerEditor.FontChanged += new EventHandler(editor_FontChanged);
             }
             get { return datOwnerEditor; }
         }
@@ -212,8 +217,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
         public virtual bool Tabable
         {
-            // Assigning any value, including false, sets this to true.
-            set { datTabable = true; }
+            set { datTabable = value; }
             get { return datTabable; }
         }
 
@@ -287,8 +291,8 @@ namespace RenbeTra.SmartFieldPackEditor
         {
             get 
             {
-                // Created lazily with the current NullString and owner. Changing OwnerEditor later
-                // doesn't update an empty pack that already exists.
+                // Created lazily with the current NullString and owner. Changing either drops it,
+                // so it is created again for the new one.
                 if (datEmptyFieldPack == null)
                 {
                     datEmptyFieldPack = new EmptyFieldPack(this, this.NullString);

@@ -680,11 +680,11 @@ namespace RenbeTra.SmartFieldPackEditor
                         // The checkbox pack goes right after the extremity pack when one exists,
                         // otherwise first. Removal uses the same rule, so the two must stay in
                         // step.
-                        InsertFieldPack(oFpk, (ShowDropDown || ShowUpDown) ? 1 : 0);
+                        InsertFieldPack(oFpk, (GetFieldPack(ExtremityButtonPack.FieldPackName) != null) ? 1 : 0);
                     }
                     else if (!value && oFpk != null)
                     {
-                        RemoveFieldPack((ShowDropDown || ShowUpDown) ? 1 : 0);
+                        RemoveFieldPack((GetFieldPack(ExtremityButtonPack.FieldPackName) != null) ? 1 : 0);
                     }
                     showCheckBox = value;
                     RecalcLayout();
@@ -774,9 +774,13 @@ namespace RenbeTra.SmartFieldPackEditor
         public void InsertFieldPack(FieldPack fieldPack, int index)
         {
             fieldPackCollection.Insert(index, fieldPack);
-            // The Index is set to the insertion position only, and indexes of later packs are not
-            // shifted. Unlike AddFieldPack, no change handlers are attached and no layout is run.
+            // The Index is set to the insertion position, and the later packs are shifted by one.
+            // Unlike AddFieldPack, no change handlers are attached and no layout is run.
             fieldPack.Index = index;
+            for (int i = index + 1; i < fieldPackCollection.Count; i++)
+            {
+                ((FieldPack)fieldPackCollection[i]).Index = i;
+            }
             if (fieldPack != null)
             {
                 fieldPack.OwnerEditor = this;
@@ -885,6 +889,11 @@ namespace RenbeTra.SmartFieldPackEditor
             }
 
             fieldPackCollection.RemoveAt(index);
+            // The later packs move down by one.
+            for (int i = index; i < fieldPackCollection.Count; i++)
+            {
+                ((FieldPack)fieldPackCollection[i]).Index = i;
+            }
             RecalcLayout();
         }
 
@@ -2080,10 +2089,10 @@ namespace RenbeTra.SmartFieldPackEditor
                             }
                         }
                     }
-                    else
+                    else if (SelectedField != null)
                     {
-                        // This assumes a field is selected. SelectedField is dereferenced without
-                        // a null check.
+                        // With no field selected, the default Tab handling applies, as in
+                        // EachField mode.
                         FieldPack oOriginalPack = SelectedField.OwnerFieldPack;
                         Field oOriginalField = SelectedField;
                         Field oField = oOriginalField;
