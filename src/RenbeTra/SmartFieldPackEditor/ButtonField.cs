@@ -97,13 +97,17 @@ namespace RenbeTra.SmartFieldPackEditor
             }
             else if (mLabel != null && mLabel.Length > 0)
             {
+                Font font = this.Font;
                 Int32 res = Win32Calls.DrawText(
                              graphics, mLabel, ref rect,
-                            this.Font,
+                            font,
                             OwnerFieldPack.OwnerEditor.DrawManager.GetButtonTextColor(
                             OwnerFieldPack.OwnerEditor.Enabled && OwnerFieldPack.Enabled),
                              Win32Calls.DT_SINGLELINE | Win32Calls.DT_CENTER |
                              Win32Calls.DT_VCENTER | (OwnerFieldPack.OwnerEditor.IsRightToLeft ? Win32Calls.DT_RTLREADING : 0));
+                // A styled font is a new instance, built for this call only.
+                if (font != OwnerFieldPack.Font)
+                    font.Dispose();
             }
         }
         public override void OnMouseDown(MouseEventArgs e)

@@ -48,14 +48,17 @@ namespace RenbeTra.SmartFieldPackEditor
             {
                 base.OwnerEditor = value;
 
-                // The checkbox field is created only when an owner editor is assigned, so
-                // CheckboxField is null until then.
+                // The checkbox field is created once, when an owner editor is first assigned, so
+                // CheckboxField is null until then. It shows the stored value.
                 SeparatorWidth = 5;
                 IsNull = false;
 
-                m_CheckboxField = new CheckboxField(true);
+                if (m_CheckboxField == null)
+                {
+                    m_CheckboxField = new CheckboxField(m_Value);
 
-                AddField(m_CheckboxField);
+                    AddField(m_CheckboxField);
+                }
 
             }
         }
@@ -77,7 +80,8 @@ namespace RenbeTra.SmartFieldPackEditor
                 if (m_Value != (bool)value)
                 {
                     m_Value = (bool)value;
-                    // Before an owner editor is assigned there is no field yet.
+                    // Before an owner editor is assigned there is no field yet; it is created
+                    // with the stored value.
                     if (m_CheckboxField != null)
                         m_CheckboxField.Value = m_Value;
                     

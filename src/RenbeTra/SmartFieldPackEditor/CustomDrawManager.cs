@@ -387,11 +387,11 @@ namespace RenbeTra.SmartFieldPackEditor
                 ControlPaint.DrawCheckBox(graphics, buttonRect, ButtonState.Normal | (isChecked ? ButtonState.Checked : ButtonState.Normal) | ((drawPressed && drawHoverEffect) ? ButtonState.Pushed : ButtonState.Normal) | (Editor.Enabled ? ButtonState.Normal : ButtonState.Inactive));
                 if (selected)
                 {
-                    // The classic focus cue is a dotted line under the box. The pen is never
-                    // disposed.
+                    // The classic focus cue is a dotted line under the box.
                     Pen focusRectPen = new Pen(SystemColors.ControlText);
                     focusRectPen.DashStyle = DashStyle.Dot;
                     graphics.DrawLine(focusRectPen, buttonRect.Left, buttonRect.Bottom, buttonRect.Right, buttonRect.Bottom);
+                    focusRectPen.Dispose();
                 }
             }
         }

@@ -87,6 +87,8 @@ namespace RenbeTra.SmartFieldPackEditor
 				{
 					// The cached grip bitmap is mirrored per side, so it must be rebuilt after the
 					// side changes.
+					if (resizeGripImage != null)
+						resizeGripImage.Dispose();
 					resizeGripImage = null;
 					if (_resizeTop) DockPadding.Top = ResizeGripHeight + 1;
 					else DockPadding.Bottom = ResizeGripHeight + 1;
@@ -438,6 +440,8 @@ namespace RenbeTra.SmartFieldPackEditor
 				messageHook.Hooked = false;
 			// Dropped on every show or hide so the grip is redrawn with the current back color and
 			// side.
+			if (resizeGripImage != null)
+				resizeGripImage.Dispose();
 			resizeGripImage = null;
 			base.OnVisibleChanged(e);
 		}

@@ -615,11 +615,15 @@ namespace RenbeTra.SmartFieldPackEditor
 			}
 
 			Rectangle textRect = TranformRectIfRTL( rect );
+			System.Drawing.Font font = Font;
 
 			// Single line, vertically centred, with the right-to-left reading flag added for
 			// right-to-left editors.
-			Win32Calls.DrawText(graphics, Text, ref textRect, Font, foreColor, (int)flags | (int)DrawTextFormatFlags.VerticalCenter | 
+			Win32Calls.DrawText(graphics, Text, ref textRect, font, foreColor, (int)flags | (int)DrawTextFormatFlags.VerticalCenter | 
 				(int)DrawTextFormatFlags.SingleLine | (OwnerFieldPack.OwnerEditor.IsRightToLeft ? (int)DrawTextFormatFlags.RightToLeft : 0));
+			// A styled font is a new instance, built for this call only.
+			if (font != ownerFieldPack.Font)
+				font.Dispose();
 		}
 
 		public virtual Size GetSize(Graphics graphics)
@@ -630,10 +634,13 @@ namespace RenbeTra.SmartFieldPackEditor
 		protected Size GetSize(Graphics graphics, string text)
 		{
 			int a, d;
-			Size s = Win32Calls.GetTextExtentExt(graphics, text, Font, out a, out d);
+			System.Drawing.Font font = Font;
+			Size s = Win32Calls.GetTextExtentExt(graphics, text, font, out a, out d);
 			// Height comes from the font rather than the measured extent, so empty text still gets
 			// a full line height.
-			s.Height = Font.Height;
+			s.Height = font.Height;
+			if (font != ownerFieldPack.Font)
+				font.Dispose();
 			return s;
 		}
 

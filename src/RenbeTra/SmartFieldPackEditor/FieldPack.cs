@@ -144,6 +144,10 @@ namespace RenbeTra.SmartFieldPackEditor
         {
             set 
             {
+                // Stops listening to the font of the previous editor
+                if (datOwnerEditor != null)
+                    datOwnerEditor.FontChanged -= new EventHandler(editor_FontChanged);
+
                 datOwnerEditor = value; 
                 
                 // The empty field is re-attached to this pack every time the owner changes.
@@ -313,8 +317,8 @@ namespace RenbeTra.SmartFieldPackEditor
         /// </summary>
         public void AddField(Field field)
         {
-            // The index is the position returned by ArrayList.Add. InsertField doesn't renumber
-            // the fields that come after it, so their Index values can be stale.
+            // The index is the position returned by ArrayList.Add. InsertField renumbers the
+            // fields that come after it; RemoveField doesn't, so their Index values can be stale.
             field.Index        = datFields.Add(field);
             field.OwnerFieldPack = this;
             field.DataBindings.CollectionChanged += new CollectionChangeEventHandler(this.OnFieldDataBindingChanged);
@@ -329,6 +333,8 @@ namespace RenbeTra.SmartFieldPackEditor
         {
             datFields.Insert(index, field);
             field.Index        = index;
+            for (int i = index + 1; i < datFields.Count; i++)
+                ((Field)datFields[i]).Index = i;
             field.OwnerFieldPack = this;
             field.DataBindings.CollectionChanged += new CollectionChangeEventHandler(this.OnFieldDataBindingChanged);
             field.ValueChanged += new RenbeTra.SmartFieldPackEditor.Field.ValueChangedEventHandler(this.OnFieldValueChanged);

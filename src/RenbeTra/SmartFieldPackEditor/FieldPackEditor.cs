@@ -631,7 +631,7 @@ namespace RenbeTra.SmartFieldPackEditor
         public void RemoveButton(Field field)
         {
             // As the ShowUpDown and ShowDropDown setters do: the last button takes its pack with it.
-            // Positions are looked up, since Index values go stale after an insert.
+            // Positions are looked up, since field Index values go stale after a removal.
             ExtremityButtonPack oEPack = (ExtremityButtonPack)this.GetFieldPack(ExtremityButtonPack.FieldPackName);
             if (oEPack.Count == 1)
             {
@@ -2248,11 +2248,11 @@ namespace RenbeTra.SmartFieldPackEditor
 
                 g.ResetClip();
 
-                // The DC is released before the Graphics object is disposed. When the draw manager
+                // The Graphics object is disposed before its DC is released. When the draw manager
                 // painted the frame, the default non-client painting is skipped.
-                int iR = Win32Calls.ReleaseDC(m.HWnd, hDC);
-
                 g.Dispose();
+
+                int iR = Win32Calls.ReleaseDC(m.HWnd, hDC);
 
                 if (drawn)
                 {
@@ -2348,6 +2348,13 @@ namespace RenbeTra.SmartFieldPackEditor
             get { return this.drawManager; }
             set
             {
+                // The editor owns its manager and disposes it, so a replaced one is detached and
+                // disposed here.
+                if (this.drawManager != null && this.drawManager != value)
+                {
+                    this.drawManager.NonClientAreaMustBeResized -= new EventHandler(DrawManagerNonClientAreaMustBeResized);
+                    this.drawManager.Dispose();
+                }
                 this.drawManager = value;
                 // savedSize holds the client size while the manager's Editor is assigned. Size
                 // changes from that assignment then keep the old client height, and the field is

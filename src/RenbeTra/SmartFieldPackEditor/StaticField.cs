@@ -63,11 +63,12 @@ namespace RenbeTra.SmartFieldPackEditor
       // highlighted.
       if (selected)
       {
-	      // This pen is created on every selected draw.
+	      // This pen is created on every selected draw and disposed after it.
 	      Pen pen = new Pen(SystemColors.ControlText);
 	      pen.DashStyle = DashStyle.Dot;
 		    graphics.DrawLine(pen, 
 			    rect.Left, rect.Bottom, rect.Right + 1, rect.Bottom);
+	      pen.Dispose();
       }
     }
 	}

@@ -78,6 +78,7 @@ namespace RenbeTra.SmartFieldPackEditor
 		internal void DetachTextBox()
 		{
 			OwnerEditor.Controls.Remove(this.textBox);
+			this.textBox.Dispose();
 			// After this, Value and ApplyTextBoxLayout dereference a null text box; only Focus
 			// checks for null.
 			this.textBox = null;
