@@ -2350,10 +2350,11 @@ namespace RenbeTra.SmartFieldPackEditor
             {
                 // The editor owns its manager and disposes it, so a replaced one is detached and
                 // disposed here.
-                if (this.drawManager != null && this.drawManager != value)
+                if (this.drawManager != null)
                 {
                     this.drawManager.NonClientAreaMustBeResized -= new EventHandler(DrawManagerNonClientAreaMustBeResized);
-                    this.drawManager.Dispose();
+                    if (this.drawManager != value)
+                        this.drawManager.Dispose();
                 }
                 this.drawManager = value;
                 // savedSize holds the client size while the manager's Editor is assigned. Size

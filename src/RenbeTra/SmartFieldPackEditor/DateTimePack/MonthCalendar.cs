@@ -826,9 +826,14 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       {
         // The manager gets a back reference to this control and can ask for a new size.
         // SWP_FRAMECHANGED makes Windows send WM_NCCALCSIZE again, so the new manager's border is
-        // applied. The previous manager can no longer ask for one.
+        // applied. The previous manager, owned by this control as Dispose shows, is detached and
+        // disposed.
         if (this.drawManager != null)
+        {
           this.drawManager.NonClientAreaMustBeResized -= new EventHandler(this.OnNonClientAreaMustBeResized);
+          if (this.drawManager != value)
+            this.drawManager.Dispose();
+        }
         this.drawManager = value;
         this.drawManager.Calendar = this;
         this.drawManager.NonClientAreaMustBeResized += new EventHandler(this.OnNonClientAreaMustBeResized);
