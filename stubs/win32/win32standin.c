@@ -53,9 +53,6 @@ extern int GdipDisposeImage(GpBitmap *image);
 
 #define MAX_DCS 64
 static struct { GpGraphics *graphics; GpBitmap *bitmap; } dcs[MAX_DCS];
-/* The code releases a DC before it disposes the Graphics made from it, so a released DC is freed
-   only at the next release. */
-static int pending = -1;
 
 static HDC new_dc(void)
 {
@@ -91,15 +88,12 @@ int ReleaseDC(HWND hWnd, HDC hDC)
 	for (i = 0; i < MAX_DCS && (hDC == NULL || dcs[i].graphics != hDC); i++)
 		;
 	/* Not a DC of ours, or released already. */
-	if (i == MAX_DCS || i == pending)
+	if (i == MAX_DCS)
 		return 0;
-	if (pending >= 0) {
-		GdipDeleteGraphics(dcs[pending].graphics);
-		GdipDisposeImage(dcs[pending].bitmap);
-		dcs[pending].graphics = NULL;
-		dcs[pending].bitmap = NULL;
-	}
-	pending = i;
+	GdipDeleteGraphics(dcs[i].graphics);
+	GdipDisposeImage(dcs[i].bitmap);
+	dcs[i].graphics = NULL;
+	dcs[i].bitmap = NULL;
 	return 1;
 }
 

@@ -66,6 +66,10 @@ namespace RenbeTra.SmartFieldPackEditor
 			get { return ownerFieldPack; }
 			set
 			{
+				// Stops listening to the font of the previous pack
+				if (ownerFieldPack != null)
+					ownerFieldPack.FontChanged -= new FieldPack.FontChangedEventHandler(FontChanged);
+
 				ownerFieldPack = value;
 
 				// Clears the cached MaxSize whenever the pack's font changes, so sizes are

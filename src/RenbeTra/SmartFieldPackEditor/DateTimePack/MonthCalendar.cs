@@ -1767,8 +1767,8 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
         g.SetClip(r, CombineMode.Exclude);
         bool handled=this.drawManager.DrawNonClientArea(this, g, ncRect);
         g.ResetClip();
-        Win32Calls.ReleaseDC(m.HWnd, wdc);
         g.Dispose();
+        Win32Calls.ReleaseDC(m.HWnd, wdc);
         if (handled)
             return;
       }
