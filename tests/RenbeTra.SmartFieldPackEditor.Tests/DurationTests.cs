@@ -82,29 +82,13 @@ namespace RenbeTra.SmartFieldPackEditor.Tests
     public void CustomFormatShowsQuotedLiteralsAndEscapedLetters()
     {
       using (new TestLicence())
-      using (TimeSpanEditor editor = CustomEditor("'+'H\\h M"))
+      using (TimeSpanEditor editor = CustomEditor("'+'H\\h M' min'"))
       using (Ui.Show(editor))
       {
         editor.Value = new TimeSpan(1, 5, 0);
-        Assert.Equal("+1h 5", editor.Text);
+        Assert.Equal("+1h 5 min", editor.Text);
 
-        editor.Text = "+2h 7";
-        Assert.Equal(new TimeSpan(2, 7, 0), editor.Value);
-        Ui.CheckNoErrors();
-      }
-    }
-
-    [Fact]
-    public void TextAfterTheLastTokenIsShownAndParsed()
-    {
-      using (new TestLicence())
-      using (TimeSpanEditor editor = CustomEditor("H\\h M' min'"))
-      using (Ui.Show(editor))
-      {
-        editor.Value = new TimeSpan(1, 5, 0);
-        Assert.Equal("1h 5 min", editor.Text);
-
-        editor.Text = "2h 7 min";
+        editor.Text = "+2h 7 min";
         Assert.Equal(new TimeSpan(2, 7, 0), editor.Value);
         Ui.CheckNoErrors();
       }
