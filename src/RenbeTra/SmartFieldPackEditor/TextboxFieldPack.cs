@@ -5,21 +5,6 @@ using System.Drawing.Drawing2D;
 
 namespace RenbeTra.SmartFieldPackEditor
 {
-	public class CheckedChangedEventArgs : EventArgs
-	{
-		private bool checkedState;
-
-		public CheckedChangedEventArgs(bool checkedState)
-		{
-			this.checkedState = checkedState;
-		}
-
-		public bool Checked
-		{
-			get { return checkedState; }
-		}
-	}
-
 	#region TextboxFieldPack class
 	/// <summary>
 	/// VS .NET Textbox
