@@ -49,7 +49,7 @@ namespace RenbeTra.SmartFieldPackEditor
         {
             rect = TranformRectIfRTL(rect);
 
-            OwnerFieldPack.OwnerEditor.DrawUpDownButton(graphics, rect, CurrentClICkedButton, CurrentHoveredButton, OwnerFieldPack.OwnerEditor.Enabled, OwnerFieldPack.Enabled);
+            OwnerFieldPack.OwnerEditor.DrawUpDownButton(graphics, rect, CurrentClickedButton, CurrentHoveredButton, OwnerFieldPack.OwnerEditor.Enabled, OwnerFieldPack.Enabled);
         }
 
         public override void OnMouseDown(MouseEventArgs e)
@@ -59,9 +59,9 @@ namespace RenbeTra.SmartFieldPackEditor
                 Rectangle rect = OwnerFieldPack.OwnerEditor.RectangleWithoutBorder(CurrentlyDisplayedAtRect);
                 // Top half of the button is Up, bottom half is Down.
                 if (e.Y < rect.Height / 2)
-                    m_currentButtonDown = CurrentClICkedButton = ButtonID.Up;
+                    m_currentButtonDown = CurrentClickedButton = ButtonID.Up;
                 else
-                    m_currentButtonDown = CurrentClICkedButton = ButtonID.Down;
+                    m_currentButtonDown = CurrentClickedButton = ButtonID.Down;
 
                 OwnerFieldPack.OwnerEditor.Invalidate();
 
@@ -69,7 +69,7 @@ namespace RenbeTra.SmartFieldPackEditor
                 // leaves, and the timer only steps while capture holds.
                 OwnerFieldPack.OwnerEditor.Capture = true;
                 // Steps once immediately, then the timer repeats.
-                CurrentClickActionStep(CurrentClICkedButton);
+                CurrentClickActionStep(CurrentClickedButton);
                 StartTimer();
             }
 
@@ -86,7 +86,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
                 // Uses the field's current button rather than the argument; both carry the same
                 // value at every call.
-                if (CurrentClICkedButton == ButtonID.Up)
+                if (CurrentClickedButton == ButtonID.Up)
                     currentlySelectedField.Increment();
                 else
                     currentlySelectedField.Decrement();
@@ -109,17 +109,17 @@ namespace RenbeTra.SmartFieldPackEditor
 
                 if (buttonHalfwayRect.Contains(e.X, e.Y))
                 {
-                    if (CurrentClICkedButton != m_currentButtonDown)
+                    if (CurrentClickedButton != m_currentButtonDown)
                     {
                         StartTimer();
-                        CurrentClICkedButton = m_currentButtonDown;
+                        CurrentClickedButton = m_currentButtonDown;
                         OwnerFieldPack.OwnerEditor.Invalidate();
                     }
                 }
-                else if (CurrentClICkedButton != ButtonID.None)
+                else if (CurrentClickedButton != ButtonID.None)
                 {
                     StopTimer();
-                    CurrentClICkedButton = ButtonID.None;
+                    CurrentClickedButton = ButtonID.None;
                     OwnerFieldPack.OwnerEditor.Invalidate();
                 }
             }
@@ -153,7 +153,7 @@ namespace RenbeTra.SmartFieldPackEditor
             if (rect.Contains(new Point(e.X, e.Y)))
             {
                 if (e.Button == MouseButtons.Left)
-                    CurrentClICkedButton = ButtonID.None;
+                    CurrentClickedButton = ButtonID.None;
 
                 m_currentButtonDown = ButtonID.None;
 
@@ -170,7 +170,7 @@ namespace RenbeTra.SmartFieldPackEditor
         {
             StopTimer();
             CurrentHoveredButton = ButtonID.None;
-            CurrentClICkedButton = ButtonID.None;
+            CurrentClickedButton = ButtonID.None;
             OwnerFieldPack.OwnerEditor.Invalidate();
             
             base.OnMouseLeave(e);
@@ -207,7 +207,7 @@ namespace RenbeTra.SmartFieldPackEditor
         {
             if (OwnerFieldPack.OwnerEditor.Capture)
             {
-                CurrentClickActionStep(CurrentClICkedButton);
+                CurrentClickActionStep(CurrentClickedButton);
 
                 // Each tick shortens the interval to 70 percent: 500, 350, 245, 171 ms and so on,
                 // never below the 1 ms minimum a Timer accepts.
@@ -223,7 +223,7 @@ namespace RenbeTra.SmartFieldPackEditor
         #region Members
 
         private ButtonID CurrentHoveredButton = ButtonID.None;
-        private ButtonID CurrentClICkedButton = ButtonID.None;
+        private ButtonID CurrentClickedButton = ButtonID.None;
         private ButtonID m_currentButtonDown = ButtonID.None;
 
         private Timer m_timer;
