@@ -127,9 +127,9 @@ namespace RenbeTra.SmartFieldPackEditor
             // Hover uses a rounded half height, while the press test uses integer division, so odd
             // heights can split the halves one pixel apart.
             int halfHeight = (int)Math.Round((double)rect.Height / 2);
-            int halfWidth = rect.Width;
-            Rectangle buttonUpRect = new Rectangle(rect.Left, 0, halfWidth, halfHeight);
-            Rectangle buttonDownRect = new Rectangle(rect.Left, halfHeight, halfWidth, halfHeight);
+            int width = rect.Width;
+            Rectangle buttonUpRect = new Rectangle(rect.Left, 0, width, halfHeight);
+            Rectangle buttonDownRect = new Rectangle(rect.Left, halfHeight, width, halfHeight);
 
             if (buttonUpRect.Contains(e.X, e.Y))
             {
