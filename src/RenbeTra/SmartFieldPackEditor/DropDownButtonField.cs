@@ -235,49 +235,49 @@ namespace RenbeTra.SmartFieldPackEditor
 		/// Private backing event; the public DropDown accessors add and remove under a lock on this
 		/// instance.
 		/// </summary>
-		private event DropDownEventHandler dropDott;		
+		private event DropDownEventHandler dropDown;		
 		public event DropDownEventHandler DropDown
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add
 			{
-				dropDott += value;
+				dropDown += value;
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove
 			{
-				dropDott -= value;
+				dropDown -= value;
 			}
 		}
 		
 		protected virtual void OnDropDown(DropDownEventArgs eventargs)
 		{
-			if (dropDott != null) {
-				dropDott(this, eventargs);
+			if (dropDown != null) {
+				dropDown(this, eventargs);
 			}
 		}
 		#endregion //DropDown Event
 
 		#region CloseUp Event
-		private event DropDownEventHandler closeUpp;		
+		private event DropDownEventHandler closeUp;		
 		public event DropDownEventHandler CloseUp
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add
 			{
-				closeUpp += value;
+				closeUp += value;
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove
 			{
-				closeUpp -= value;
+				closeUp -= value;
 			}
 		}
 
 		protected virtual void OnCloseUp(DropDownEventArgs eventargs)
 		{
-			if (closeUpp != null) {
-				closeUpp(this, eventargs);
+			if (closeUp != null) {
+				closeUp(this, eventargs);
 			}
 		}
 
