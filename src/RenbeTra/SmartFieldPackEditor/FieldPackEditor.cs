@@ -1382,7 +1382,7 @@ namespace RenbeTra.SmartFieldPackEditor
         }
         #endregion
         #region - - - - - - - [ Fields Navigation ] - - - - - - -
-        ArrayList readOnlyFieldList = new ArrayList();
+        ArrayList fieldList = new ArrayList();
         Rectangle editorBackRect = Rectangle.Empty;
         string currentTraitString = "";
         Field lastMouseMoveField = null;
@@ -1392,7 +1392,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
         internal void RefreshFieldList()
         {
-            readOnlyFieldList.Clear();
+            fieldList.Clear();
             editorBackRect = ClientRectangle;
             foreach (FieldPack oFieldPack in fieldPackCollection)
             {
@@ -1407,7 +1407,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
                 foreach (Field oField in oUsedFieldPack)
                 {
-                    int n = readOnlyFieldList.Add(oField);
+                    int n = fieldList.Add(oField);
                     if (oField.OwnerFieldPack.Anchored)
                     {
                         // A right part of a field is hidden
@@ -1423,19 +1423,19 @@ namespace RenbeTra.SmartFieldPackEditor
             }
             // The list is ordered by screen position with anchored packs last. All left and right
             // navigation and hit testing use this order.
-            readOnlyFieldList.Sort(new FieldSortComparer());
+            fieldList.Sort(new FieldSortComparer());
         }
 
         public Field GetFieldAtLeft(Field startField, bool rotate)
         {
             int i = 0;
-            while (i < readOnlyFieldList.Count)
+            while (i < fieldList.Count)
             {
-                if (startField == readOnlyFieldList[i])
+                if (startField == fieldList[i])
                 {
                     if (i > 0)
                     {
-                        return (Field)readOnlyFieldList[i - 1];
+                        return (Field)fieldList[i - 1];
                     }
                     else
                     {
@@ -1443,9 +1443,9 @@ namespace RenbeTra.SmartFieldPackEditor
                         {
                             // Rotation with a single field returns null rather than the field
                             // itself.
-                            if (readOnlyFieldList.Count > 1)
+                            if (fieldList.Count > 1)
                             {
-                                return (Field)readOnlyFieldList[readOnlyFieldList.Count - 1];
+                                return (Field)fieldList[fieldList.Count - 1];
                             }
                         }
                     }
@@ -1456,21 +1456,21 @@ namespace RenbeTra.SmartFieldPackEditor
         }
         public Field GetFieldAtRight(Field startField, bool rotate)
         {
-            for (int i = 0; i < readOnlyFieldList.Count; i++)
+            for (int i = 0; i < fieldList.Count; i++)
             {
-                if (startField == readOnlyFieldList[i])
+                if (startField == fieldList[i])
                 {
-                    if (i < readOnlyFieldList.Count - 1)
+                    if (i < fieldList.Count - 1)
                     {
-                        return (Field)readOnlyFieldList[i + 1];
+                        return (Field)fieldList[i + 1];
                     }
                     else
                     {
                         if (rotate)
                         {
-                            if (readOnlyFieldList.Count > 1)
+                            if (fieldList.Count > 1)
                             {
-                                return (Field)readOnlyFieldList[0];
+                                return (Field)fieldList[0];
                             }
                         }
                     }
@@ -1485,21 +1485,21 @@ namespace RenbeTra.SmartFieldPackEditor
         protected Field GetEditableFieldAtLeft(Field startField, bool rotate, bool tabable)
         {
             int i = 0;
-            while (i < readOnlyFieldList.Count)
+            while (i < fieldList.Count)
             {
-                if (startField == readOnlyFieldList[i])
+                if (startField == fieldList[i])
                 {
                     // Starting from the first field with rotate set, the search wraps around to
                     // the end of the list before stepping left.
                     if (i == 0 && rotate)
                     {
-                        i = readOnlyFieldList.Count;
+                        i = fieldList.Count;
                     }
 
                     while (i > 0)
                     {
                         i--;
-                        Field oField = (Field)readOnlyFieldList[i];
+                        Field oField = (Field)fieldList[i];
                         if (oField.Selectable && oField.OwnerFieldPack.Enabled)
                         {
                             if (oField.OwnerFieldPack.Tabable || !tabable)
@@ -1519,7 +1519,7 @@ namespace RenbeTra.SmartFieldPackEditor
                             {
                                 if (rotate)
                                 {
-                                    i = readOnlyFieldList.Count;
+                                    i = fieldList.Count;
                                 }
                             }
                         }
@@ -1538,22 +1538,22 @@ namespace RenbeTra.SmartFieldPackEditor
         protected Field GetEditableFieldAtRight(Field startField, bool rotate, bool tabable)
         {
             int i = 0;
-            while (i < readOnlyFieldList.Count)
+            while (i < fieldList.Count)
             {
-                if (startField == readOnlyFieldList[i])
+                if (startField == fieldList[i])
                 {
                     // Starting from the last field with rotate set, the search wraps around to the
                     // front. It ends on returning to the start field, the same way as the leftward
                     // search.
-                    if (i == readOnlyFieldList.Count-1 && rotate)
+                    if (i == fieldList.Count-1 && rotate)
                     {
                         i = -1;
                     }
 
-                    while (i < readOnlyFieldList.Count-1)
+                    while (i < fieldList.Count-1)
                     {
                         i++;
-                        Field oField = (Field)readOnlyFieldList[i];
+                        Field oField = (Field)fieldList[i];
                         if (oField.Selectable && oField.OwnerFieldPack.Enabled)
                         {
                             if (oField.OwnerFieldPack.Tabable || !tabable)
@@ -1567,7 +1567,7 @@ namespace RenbeTra.SmartFieldPackEditor
                         }
                         else
                         {
-                            if (i == readOnlyFieldList.Count-1)
+                            if (i == fieldList.Count-1)
                             {
                                 if (rotate)
                                 {
@@ -1585,12 +1585,12 @@ namespace RenbeTra.SmartFieldPackEditor
 
         public void SelectFirstEditableField()
         {
-            if (readOnlyFieldList.Count > 0)
+            if (fieldList.Count > 0)
             {
                 // Searching rightward from the last field with rotate set wraps to the start of
                 // the list. This finds the first selectable, enabled and tabable field. If there
                 // is none, the selection is left unchanged.
-                Field oField = GetEditableFieldAtRight((Field)readOnlyFieldList[readOnlyFieldList.Count - 1], true, true);
+                Field oField = GetEditableFieldAtRight((Field)fieldList[fieldList.Count - 1], true, true);
                 if (oField != null)
                 {
                     SelectedField = oField;
@@ -1604,11 +1604,11 @@ namespace RenbeTra.SmartFieldPackEditor
 
         public void SelectLastEditableField()
         {
-            if (readOnlyFieldList.Count > 0)
+            if (fieldList.Count > 0)
             {
                 // Searching leftward from the first field with wrapping finds the last tabable
                 // editable field.
-                Field oField = GetEditableFieldAtLeft((Field)readOnlyFieldList[0], true, true);
+                Field oField = GetEditableFieldAtLeft((Field)fieldList[0], true, true);
                 if (oField != null)
                 {
                     SelectedField = oField;
@@ -1654,9 +1654,9 @@ namespace RenbeTra.SmartFieldPackEditor
                     // If the click did not hit a field, this takes the rightmost field that starts
                     // to the left of the click. If the click is left of every field, oField ends
                     // up as the first field in the list.
-                    for (int i = readOnlyFieldList.Count - 1; i >= 0; i--)
+                    for (int i = fieldList.Count - 1; i >= 0; i--)
                     {
-                        oField = (Field)readOnlyFieldList[i];
+                        oField = (Field)fieldList[i];
                         if (e.X > oField.CurrentlyDisplayedAtRect.Left)
                         {
                             break;
@@ -2136,9 +2136,9 @@ namespace RenbeTra.SmartFieldPackEditor
         public void CalculateHorizontalOffset()
         {
             int i = 0;
-            while (i < readOnlyFieldList.Count)
+            while (i < fieldList.Count)
             {
-                Field oField = (Field)readOnlyFieldList[i];
+                Field oField = (Field)fieldList[i];
                 if (oField == SelectedField)
                 {
                     Rectangle r = oField.CurrentlyDisplayedAtRect;
@@ -2180,9 +2180,9 @@ namespace RenbeTra.SmartFieldPackEditor
         }
         public Field HitTest(Point pt)
         {
-            for (int i = readOnlyFieldList.Count - 1; i >= 0; i--)
+            for (int i = fieldList.Count - 1; i >= 0; i--)
             {
-                Field oField = (Field)readOnlyFieldList[i];
+                Field oField = (Field)fieldList[i];
                 if (GetMirroredRectangle(oField.CurrentlyDisplayedAtRect).Contains(pt))
                 {
                     return oField;
