@@ -13,7 +13,7 @@ namespace RenbeTra.SmartFieldPackEditor
         public static readonly string ButtonFieldName = "Button";
         private Image mImage;        
         private Boolean mButtonDown;
-        private Boolean mButtonSelected;
+        private Boolean mMouseOver;
         /// <summary>
         /// The default label comes from the string table and is replaced by the label constructor.
         /// </summary>
@@ -75,7 +75,7 @@ namespace RenbeTra.SmartFieldPackEditor
             // layouts.
             rect = this.TranformRectIfRTL(rect);
             OwnerFieldPack.OwnerEditor.DrawButton(graphics, rect,
-                mButtonDown, mButtonSelected,
+                mButtonDown, mMouseOver,
                 OwnerFieldPack.OwnerEditor.Enabled, OwnerFieldPack.Enabled);
             if (mImage != null)
             {
@@ -115,7 +115,7 @@ namespace RenbeTra.SmartFieldPackEditor
             if (OwnerFieldPack.Enabled)
             {
                 mButtonDown = true;
-                    mButtonSelected = true;
+                    mMouseOver = true;
                     OwnerFieldPack.OwnerEditor.Invalidate();
                     // Capturing the mouse makes sure this field gets the matching mouse-up even if
                     // the pointer leaves the editor.
@@ -125,9 +125,9 @@ namespace RenbeTra.SmartFieldPackEditor
         }
         public override void OnMouseMove(MouseEventArgs e)
         {
-            if (!mButtonSelected)
+            if (!mMouseOver)
             {
-                mButtonSelected = true;
+                mMouseOver = true;
                 OwnerFieldPack.OwnerEditor.Invalidate();
             }
             base.OnMouseMove(e);
@@ -135,14 +135,14 @@ namespace RenbeTra.SmartFieldPackEditor
         public override void OnMouseUp(MouseEventArgs e)
         {
             // Clicked fires only if the press began here and the pointer is still over the button;
-            // leaving clears mButtonSelected.
+            // leaving clears mMouseOver.
             if (mButtonDown)
             {
-                if (mButtonSelected)
+                if (mMouseOver)
                     RunButton();
             }
             mButtonDown = false;
-            mButtonSelected = false;
+            mMouseOver = false;
             OwnerFieldPack.OwnerEditor.Invalidate();
             // Capture is always released, even when no click fired.
             OwnerFieldPack.OwnerEditor.Capture = false;
@@ -150,7 +150,7 @@ namespace RenbeTra.SmartFieldPackEditor
         }
         public override void OnMouseLeave(EventArgs e)
         {
-            mButtonSelected = false;
+            mMouseOver = false;
             OwnerFieldPack.OwnerEditor.Invalidate();
             base.OnMouseLeave(e);
         }
