@@ -1228,7 +1228,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
             // Draws the non selected fields
             Field selectedField = null;
-            int   loadWidth     = 0;
+            int   separatorWidthBeforeSelected = 0;
 
             // The selected field is skipped here and drawn last, so its highlight paints over the
             // separator backgrounds of its neighbours.
@@ -1239,7 +1239,7 @@ namespace RenbeTra.SmartFieldPackEditor
                     selectedField      = field;
                     // Remembers the separator width that came before the selected field, so it is
                     // drawn later as if it were still in its place in the sequence.
-                    loadWidth          = lastSeparatorWidth;
+                    separatorWidthBeforeSelected = lastSeparatorWidth;
                     // The next field still extends its background over the selected field's
                     // separator, even though the selected field hasn't been drawn yet.
                     lastSeparatorWidth = field.SeparatorWidth;
@@ -1250,7 +1250,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
             // Draws the last selected field
             if (selectedField != null)        
-                DrawField(graphics, selectedField, ref loadWidth);
+                DrawField(graphics, selectedField, ref separatorWidthBeforeSelected);
         }
 
         #endregion
