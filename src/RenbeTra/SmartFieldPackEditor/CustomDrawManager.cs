@@ -78,30 +78,30 @@ namespace RenbeTra.SmartFieldPackEditor
             double g = rgb.G / 255.0;
             double b = rgb.B / 255.0;
 
-            // a is the largest channel and i the smallest. Lightness is their midpoint.
-            double a = Math.Max(r, Math.Max(g, b));
-            double i = Math.Min(r, Math.Min(g, b));
+            // max is the largest channel and min the smallest. Lightness is their midpoint.
+            double max = Math.Max(r, Math.Max(g, b));
+            double min = Math.Min(r, Math.Min(g, b));
 
-            L = (a + i) / 2;
+            L = (max + min) / 2;
             // Grays have no defined hue, so hue and saturation are both reported as 0.
-            if (a == i)
+            if (max == min)
             {
                 S = H = 0;
             }
             else
             {
-                double d = a - i;
+                double d = max - min;
                 // The divisor depends on which half of the lightness range the color lies in, so
                 // saturation stays within 0..1.
                 if (L < 0.5)
-                    S = d / (a + i);
+                    S = d / (max + min);
                 else
-                    S = d / (2 - a - i);
+                    S = d / (2 - max - min);
                 // The hue sector is picked by whichever channel is largest. The offsets 0, 2 and 4
                 // are in sixths of the circle.
-                if (r == a)
+                if (r == max)
                     H = (g - b) / d;
-                else if (g == a)
+                else if (g == max)
                     H = 2 + (b - r) / d;
                 else
                     H = 4 + (r - g) / d;
