@@ -637,9 +637,9 @@ namespace RenbeTra.SmartFieldPackEditor
 
 		protected Size GetSize(Graphics graphics, string text)
 		{
-			int a, d;
+			int fit, dx;
 			System.Drawing.Font font = Font;
-			Size s = Win32Calls.GetTextExtentExt(graphics, text, font, out a, out d);
+			Size s = Win32Calls.GetTextExtentExt(graphics, text, font, out fit, out dx);
 			// Height comes from the font rather than the measured extent, so empty text still gets
 			// a full line height.
 			s.Height = font.Height;
