@@ -33,7 +33,7 @@ namespace RenbeTra.SmartFieldPackEditor
 		public static readonly Size MinSize;
 		private ResizeHandle resizingMode = ResizeHandle.None;
 
-		private bool needToEvaluateMessages;
+		private bool raisingMustBeClosed;
 		private IDropDownContent dropDownContent;
 		private ControlMessageHook messageHook;
 
@@ -216,19 +216,19 @@ namespace RenbeTra.SmartFieldPackEditor
 		{
 			// Re-entry guard: a close handler that moves focus would trigger another kill-focus
 			// and a second close request while the first is still running.
-			if (needToEvaluateMessages) return;
-			needToEvaluateMessages = true;
+			if (raisingMustBeClosed) return;
+			raisingMustBeClosed = true;
 			if (MustBeClosed != null)
 				MustBeClosed(this, new CloseRequestEventArgs(reasonLostFocus, wndTakingFocus));
-			needToEvaluateMessages = false;
+			raisingMustBeClosed = false;
 		}
 		public void FireMustBeClosedEvent(bool toBeValidated)
 		{
-			if (needToEvaluateMessages) return;
-			needToEvaluateMessages = true;
+			if (raisingMustBeClosed) return;
+			raisingMustBeClosed = true;
 			if (MustBeClosed != null)
 				MustBeClosed(this, new CloseRequestEventArgs(toBeValidated));
-			needToEvaluateMessages = false;
+			raisingMustBeClosed = false;
 		}
 
 		private Bitmap resizeGripImage = null;
