@@ -290,8 +290,8 @@ namespace RenbeTra.SmartFieldPackEditor
 			}
 
 			int h = ResizeGripHeight / 2;
-			Rectangle rLeft = new Rectangle(0, ResizeTop ? 0 : Height - h, Width, h);
-			if (rLeft.Contains(pt))
+			Rectangle rEdge = new Rectangle(0, ResizeTop ? 0 : Height - h, Width, h);
+			if (rEdge.Contains(pt))
 				return ResizeHandle.Edge;
 			return ResizeHandle.None;
 		}
