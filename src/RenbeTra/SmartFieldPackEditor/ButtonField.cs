@@ -98,7 +98,7 @@ namespace RenbeTra.SmartFieldPackEditor
             else if (mLabel != null && mLabel.Length > 0)
             {
                 Font font = this.Font;
-                Int32 res = Win32Calls.DrawText(
+                Win32Calls.DrawText(
                              graphics, mLabel, ref rect,
                             font,
                             OwnerFieldPack.OwnerEditor.DrawManager.GetButtonTextColor(

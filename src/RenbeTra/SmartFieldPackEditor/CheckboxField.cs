@@ -37,7 +37,7 @@ namespace RenbeTra.SmartFieldPackEditor
 				// is accepted.
 				if ((bool)this.Value != value)
 				{
-					bool result = base.OwnerFieldPack.ComputeAndSetValueFromField(this, value); 
+					base.OwnerFieldPack.ComputeAndSetValueFromField(this, value); 
 				}
 			}
 		}

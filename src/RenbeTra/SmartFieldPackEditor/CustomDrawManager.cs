@@ -560,7 +560,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
         public virtual void DrawCalendarDayName(Graphics graphics, string dayName, Rectangle dayNameRect)
         {
-            int result = Win32Calls.DrawText(graphics,
+            Win32Calls.DrawText(graphics,
                                              dayName,
                                              ref dayNameRect,
                                              Calendar.Font,
@@ -633,7 +633,7 @@ namespace RenbeTra.SmartFieldPackEditor
                     }
             }
 
-            int result = Win32Calls.DrawText(graphics,
+            Win32Calls.DrawText(graphics,
                                              dateToDraw.Day.ToString(),
                                              ref rect,
                                              Calendar.Font,
@@ -678,7 +678,7 @@ namespace RenbeTra.SmartFieldPackEditor
             if (isPushed && mouseOver)
                 rect.Offset(Calendar.RightToLeft == RightToLeft.Yes ? -1 : 1, 1);
 
-            int result = Win32Calls.DrawText(graphics,
+            Win32Calls.DrawText(graphics,
                                              label,
                                              ref rect,
                                              Calendar.Font,

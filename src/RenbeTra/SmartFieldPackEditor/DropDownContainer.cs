@@ -495,11 +495,11 @@ namespace RenbeTra.SmartFieldPackEditor
 		/// </summary>
 		public void DoModalLoop()
 		{
-			bool bidon = Focus();
+			Focus();
 			while (Visible)
 			{
 				Application.DoEvents();
-				int st = Win32Calls.MsgWaitForMultipleObjects(0, IntPtr.Zero, true, 250, 255);
+				Win32Calls.MsgWaitForMultipleObjects(0, IntPtr.Zero, true, 250, 255);
 			}
 		}
 	}

@@ -354,7 +354,7 @@ namespace RenbeTra.SmartFieldPackEditor
             {
                 if (!this.IsInsideUpdateFields)
                 {
-                    bool changed = this.ComputeAndSetValueFromField((sender as Field), (sender as Field).Value);
+                    this.ComputeAndSetValueFromField((sender as Field), (sender as Field).Value);
                 }
             }
         }

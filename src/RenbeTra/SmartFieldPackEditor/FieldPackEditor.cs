@@ -1407,7 +1407,7 @@ namespace RenbeTra.SmartFieldPackEditor
 
                 foreach (Field oField in oUsedFieldPack)
                 {
-                    int n = fieldList.Add(oField);
+                    fieldList.Add(oField);
                     if (oField.OwnerFieldPack.Anchored)
                     {
                         // A right part of a field is hidden
@@ -2252,7 +2252,7 @@ namespace RenbeTra.SmartFieldPackEditor
                 // painted the frame, the default non-client painting is skipped.
                 g.Dispose();
 
-                int iR = Win32Calls.ReleaseDC(m.HWnd, hDC);
+                Win32Calls.ReleaseDC(m.HWnd, hDC);
 
                 if (drawn)
                 {
