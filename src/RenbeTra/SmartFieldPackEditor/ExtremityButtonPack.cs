@@ -20,9 +20,6 @@ namespace RenbeTra.SmartFieldPackEditor
     public override void RepositionFields(Graphics graphics , Rectangle availableRect)
     {
 	    Rectangle r = availableRect;
-      int originalLeft;
-
-      originalLeft = availableRect.Left;
 
       foreach (Field f in this)
       {

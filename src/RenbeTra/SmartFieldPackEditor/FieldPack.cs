@@ -377,7 +377,6 @@ namespace RenbeTra.SmartFieldPackEditor
         /// </summary>
         private void OnFieldDataBindingChanged(object sender, CollectionChangeEventArgs e)
         {
-            bool nullValue = this.IsNull;
         }
 
         #endregion

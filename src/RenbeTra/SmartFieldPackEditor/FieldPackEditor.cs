@@ -1832,7 +1832,6 @@ namespace RenbeTra.SmartFieldPackEditor
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            Keys oKeys = e.KeyData;
             if (e.KeyData == Keys.F4 || (e.KeyCode == Keys.Down && e.Modifiers == Keys.Alt))
             {
                 DoDropDown();
