@@ -537,7 +537,7 @@ namespace RenbeTra.SmartFieldPackEditor
             get
             {
                 if (datDataBindings == null)
-                    datDataBindings = new ControlBindingsCollection(this as IBindableComponent);
+                    datDataBindings = new ControlBindingsCollection(this);
 
                 return datDataBindings;
             }
@@ -701,7 +701,7 @@ namespace RenbeTra.SmartFieldPackEditor
                                 if (selected.OwnerFieldPack.EmptyFieldPack != null)
                                 {
                                     Field firstEmptyField = selected.OwnerFieldPack.EmptyFieldPack.GetField(0);
-                                    OwnerEditor.SelectedField = firstEmptyField as Field;
+                                    OwnerEditor.SelectedField = firstEmptyField;
                                 }
                                 else
                                     OwnerEditor.SelectFirstEditableField();

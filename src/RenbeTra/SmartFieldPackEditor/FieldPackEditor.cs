@@ -823,7 +823,7 @@ namespace RenbeTra.SmartFieldPackEditor
             finally
             {
                 if(g != null)
-                    ((IDisposable)g).Dispose();
+                    g.Dispose();
             }
 
             Invalidate();
@@ -1138,7 +1138,7 @@ namespace RenbeTra.SmartFieldPackEditor
                     FieldPack oUsedFieldPack = oFieldPack;
                     if (oFieldPack.IsValued && oFieldPack.IsNull)
                     {
-                        oUsedFieldPack = (FieldPack)oFieldPack.EmptyFieldPack;
+                        oUsedFieldPack = oFieldPack.EmptyFieldPack;
                     }
 
                     oUsedFieldPack.RepositionFields(graphics, oNewRect);
@@ -1200,7 +1200,7 @@ namespace RenbeTra.SmartFieldPackEditor
                     FieldPack oUsedFieldPack = oFieldPack;
                     if (oFieldPack.IsValued && oFieldPack.IsNull)
                     {
-                        oUsedFieldPack = (FieldPack)oFieldPack.EmptyFieldPack;
+                        oUsedFieldPack = oFieldPack.EmptyFieldPack;
                     }
 
 
@@ -1401,7 +1401,7 @@ namespace RenbeTra.SmartFieldPackEditor
                 {
                     if (oFieldPack.IsNull)
                     {
-                        oUsedFieldPack = (FieldPack)oFieldPack.EmptyFieldPack;
+                        oUsedFieldPack = oFieldPack.EmptyFieldPack;
                     }
                 }
 
