@@ -203,8 +203,7 @@ namespace RenbeTra.SmartFieldPackEditor
         /// </summary>
         public virtual object Clone()
         {
-            CustomDrawManager result = new CustomDrawManager();
-            return result;
+            return new CustomDrawManager();
         }
         #endregion
 

@@ -2038,8 +2038,7 @@ namespace RenbeTra.SmartFieldPackEditor
                             Field oNextField = GetFieldAtRight(SelectedField, false);
                             if (oNextField is StaticField)
                             {
-                                string sFirstToken = oNextField.Text;
-                                string sFirstTokenTrimmed = sFirstToken.Trim();
+                                string sFirstTokenTrimmed = oNextField.Text.Trim();
                                 if (sFirstTokenTrimmed.Length > 0)
                                 {
                                     if (e.KeyChar == sFirstTokenTrimmed[0])
