@@ -20,7 +20,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 	{
     #region Fields, Event
 
-    private DateTimeFieldPack dateTimeField;
+    private DateTimeFieldPack dateTimeFieldPack;
     private bool calendarStateUpdate;
     private FieldPackEditor.CheckBoxModes cb_mode;
     private bool showCalendarTodayButton;
@@ -62,12 +62,12 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			// Create and add a field pack
 			
 			// Date Time field
-      dateTimeField = new DateTimeFieldPack(CustomFormat);
-			this.AddFieldPack(dateTimeField);
-			dateTimeField.FieldSeparatorWidth = 0;
-			dateTimeField.ValueChanged += new EventHandler(OnDateTimeFieldPackValueChanged);
-      dateTimeField.DataBindingsUpdated+=new EventHandler(OnFieldPackDataBindingsUpdated);
-			dateTimeField.CustomFormatChanged+=new EventHandler(dateTimeField_CustomFormatChanged);
+      dateTimeFieldPack = new DateTimeFieldPack(CustomFormat);
+			this.AddFieldPack(dateTimeFieldPack);
+			dateTimeFieldPack.FieldSeparatorWidth = 0;
+			dateTimeFieldPack.ValueChanged += new EventHandler(OnDateTimeFieldPackValueChanged);
+      dateTimeFieldPack.DataBindingsUpdated+=new EventHandler(OnFieldPackDataBindingsUpdated);
+			dateTimeFieldPack.CustomFormatChanged+=new EventHandler(dateTimeFieldPack_CustomFormatChanged);
 			
 			// MinDate is set before MaxDate. Each setter checks the new bound against the other
 			// one, so this order decides which assignments take effect.
@@ -76,7 +76,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 
 			// The initial value comes from the field pack directly rather than through Value, so
 			// _isCheckedFieldCreated stays false and this default is not serialized.
-			dateTimeField.Value=DateTime.Now;
+			dateTimeFieldPack.Value=DateTime.Now;
 
 			this._isCheckedFieldCreated = false;
 			this.ShowDropDown=true;
@@ -360,7 +360,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
           {
             if (_checked)
             {
-              this.Value = dateTimeField.PreviousValue;
+              this.Value = dateTimeFieldPack.PreviousValue;
             }
             else
             {
@@ -415,7 +415,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
               if (this.Value == null)
               {
                 // Trick the set property
-                this.Value = dateTimeField.PreviousValue;
+                this.Value = dateTimeFieldPack.PreviousValue;
               }
             }
             else
@@ -592,11 +592,11 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     {
       set
       {
-        this.dateTimeField.FixedWidth = value;
+        this.dateTimeFieldPack.FixedWidth = value;
       }
       get
       {
-        return (this.dateTimeField.FixedWidth);
+        return (this.dateTimeFieldPack.FixedWidth);
       }
     }
 
@@ -608,7 +608,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
         this.nullString = value;
         // The field pack shows this string while the value is null; Value and Text also treat it
         // as "no date" on input.
-        dateTimeField.NullString = this.nullString;
+        dateTimeFieldPack.NullString = this.nullString;
       }
       get
       {
@@ -622,11 +622,11 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     {
       set
       {
-        this.dateTimeField.AcceptsDeleteKey = value;
+        this.dateTimeFieldPack.AcceptsDeleteKey = value;
       }
       get
       {
-        return this.dateTimeField.AcceptsDeleteKey;
+        return this.dateTimeFieldPack.AcceptsDeleteKey;
       }
     }
 
@@ -636,11 +636,11 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     {
       set
       {
-        this.dateTimeField.AcceptsBackSpaceKey = value;
+        this.dateTimeFieldPack.AcceptsBackSpaceKey = value;
       }
       get
       {
-        return this.dateTimeField.AcceptsBackSpaceKey;
+        return this.dateTimeFieldPack.AcceptsBackSpaceKey;
       }
     }
 
@@ -678,7 +678,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 		{
 			get
 			{
-        return this.dateTimeField.Value;
+        return this.dateTimeFieldPack.Value;
 			}
 
 			set
@@ -707,7 +707,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
           // other type, is ignored without an exception, and the value stays as it was.
           if ((((val is DateTime) && ((DateTime)val >= this.MinDate && (DateTime)val <= this.MaxDate)) 
              || (val == null) || (val == System.DBNull.Value)) 
-             && (val != this.dateTimeField.Value))
+             && (val != this.dateTimeFieldPack.Value))
           {
               // From here on the value counts as explicitly set, so ShouldSerializeValue lets the
               // designer write it out.
@@ -731,10 +731,10 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 
 					  // Field selection is reset only when the value changes between null and
 					  // non-null, because that changes which fields can be edited.
-					  bool doInitSelectField=this.dateTimeField.IsNull;
-					  this.dateTimeField.Value=val;
-					  if ((doInitSelectField && !this.dateTimeField.IsNull) ||
-						  (!doInitSelectField && this.dateTimeField.IsNull))
+					  bool doInitSelectField=this.dateTimeFieldPack.IsNull;
+					  this.dateTimeFieldPack.Value=val;
+					  if ((doInitSelectField && !this.dateTimeFieldPack.IsNull) ||
+						  (!doInitSelectField && this.dateTimeFieldPack.IsNull))
 						SelectFirstEditableField();
 				  }
 				}
@@ -769,14 +769,14 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					// Null, an empty string or NullString clears the value rather than being
 					// parsed.
 					this.Value=(value == null || value.Length == 0 || value.Equals(this.NullString))?null:
-						(object)DateTime.ParseExact(value, this.dateTimeField.CustomFormat, dateTimeField.CultureInfo);
+						(object)DateTime.ParseExact(value, this.dateTimeFieldPack.CustomFormat, dateTimeFieldPack.CultureInfo);
 					base.Text=this.GetText();
 				}
 				catch (Exception)
 				{
 					try
 					{
-						this.Value=DateTime.Parse(value, dateTimeField.CultureInfo);
+						this.Value=DateTime.Parse(value, dateTimeFieldPack.CultureInfo);
 						base.Text=this.GetText();
 					}
 					catch
@@ -827,7 +827,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 		{
 			get
 			{
-				return (DateTime)this.dateTimeField.MinValue;
+				return (DateTime)this.dateTimeFieldPack.MinValue;
 			}
 
 			set
@@ -838,7 +838,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				if (value!=this.MinDate && value < this.MaxDate &&
 		            value >= this.AbsoluteMinDate)
 				{
-					this.dateTimeField.MinValue=value;
+					this.dateTimeFieldPack.MinValue=value;
 
 					// If the value is outside of the new valid date range, move it so that it is 
 					// the same as the nearest valid date.
@@ -857,7 +857,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 		{
 			get
 			{
-				return (DateTime)this.dateTimeField.MaxValue;
+				return (DateTime)this.dateTimeFieldPack.MaxValue;
 			}
 
 			set
@@ -868,7 +868,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				if (value!=this.MaxDate && value > this.MinDate && 
 					value <= this.AbsoluteMaxDate)
 				{
-					this.dateTimeField.MaxValue=value;
+					this.dateTimeFieldPack.MaxValue=value;
 
 					// If the value is outside of the new valid date range, move it to the edge
 					// of the valid range.
@@ -900,16 +900,16 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					switch (this.format)
 					{
 						case DateTimePickerFormat.Long:
-							this.dateTimeField.CustomFormat = "D";
+							this.dateTimeFieldPack.CustomFormat = "D";
 							break;
 						case DateTimePickerFormat.Short:
-							this.dateTimeField.CustomFormat = "d";
+							this.dateTimeFieldPack.CustomFormat = "d";
 							break;
                         case DateTimePickerFormat.Time:
-                            this.dateTimeField.CustomFormat = "T";
+                            this.dateTimeFieldPack.CustomFormat = "T";
 							break;
 						default:
-							this.dateTimeField.CustomFormat = this.customFormat;
+							this.dateTimeFieldPack.CustomFormat = this.customFormat;
 							break;
 					}
 
@@ -942,7 +942,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					// A stored custom format takes effect only while Format is Custom, but it is
 					// kept so that switching to Custom later uses it.
 					if (this.format == System.Windows.Forms.DateTimePickerFormat.Custom)
-						this.dateTimeField.CustomFormat = this.customFormat;
+						this.dateTimeFieldPack.CustomFormat = this.customFormat;
 
 					// Update
 					base.Text = GetText();
@@ -1012,7 +1012,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
         if (fp != null)
           fp.CheckedChanged -= new EventHandler(OnCheckedFieldPackCheckedChanged);
 
-        if (dateTimeField.IsNull)
+        if (dateTimeFieldPack.IsNull)
 				this.Checked = false;
 			else
 				this.Checked = true;
@@ -1099,7 +1099,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       {
         if (this._checked)
         {
-          this.Value = dateTimeField.PreviousValue;
+          this.Value = dateTimeFieldPack.PreviousValue;
         }
         else
         {
@@ -1174,7 +1174,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 		/// Graphics that is always disposed. Selection and scroll offset are reset afterwards
 		/// because the old field positions may no longer exist.
 		/// </summary>
-		private void dateTimeField_CustomFormatChanged(object sender, EventArgs e)
+		private void dateTimeFieldPack_CustomFormatChanged(object sender, EventArgs e)
 		{
 			Graphics g = this.CreateGraphics();
       try
