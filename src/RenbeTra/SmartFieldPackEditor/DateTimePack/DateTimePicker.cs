@@ -21,7 +21,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     #region Fields, Event
 
     private DateTimeFieldPack dateTimeFieldPack;
-    private bool calendarStateUpdate;
+    private bool settingValue;
     private FieldPackEditor.CheckBoxModes cb_mode;
     private bool showCalendarTodayButton;
     private bool showCalendarClearButton;
@@ -686,10 +686,10 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				// Re-entry guard. Setting Checked in Nullify mode assigns Value again, and the
 				// field pack's change events can come back here too; while this flag is set, those
 				// nested assignments return at once and leave the outer assignment in charge.
-				if (this.calendarStateUpdate)
+				if (this.settingValue)
 					return;
 				
-				this.calendarStateUpdate=true;
+				this.settingValue=true;
 				try
 				{
 					// Normalise the empty forms to null: an empty string, a string equal to
@@ -740,7 +740,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				}
 				finally
 				{
-					this.calendarStateUpdate=false;
+					this.settingValue=false;
 				}
 			}
 		}
