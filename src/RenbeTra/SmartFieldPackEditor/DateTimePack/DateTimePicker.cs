@@ -38,7 +38,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     private Color calendarHighLightColor = SystemColors.Highlight;
     private Color calendarTodayRectColor = Color.Red;
     private Color txtCalendarDayNamesFColor = SystemColors.WindowText;
-    private bool _isCheckedFieldCreated = false;
+    private bool _isValueSet = false;
     private bool _checked = true;
 
     private string nullString = "";
@@ -75,10 +75,10 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			this.MaxDate = System.Windows.Forms.DateTimePicker.MaximumDateTime;
 
 			// The initial value comes from the field pack directly rather than through Value, so
-			// _isCheckedFieldCreated stays false and this default is not serialized.
+			// _isValueSet stays false and this default is not serialized.
 			dateTimeFieldPack.Value=DateTime.Now;
 
-			this._isCheckedFieldCreated = false;
+			this._isValueSet = false;
 			this.ShowDropDown=true;
 		}
     #endregion
@@ -711,7 +711,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
           {
               // From here on the value counts as explicitly set, so ShouldSerializeValue lets the
               // designer write it out.
-              this._isCheckedFieldCreated = true;
+              this._isValueSet = true;
               // In Nullify mode the checkbox mirrors the value: null unchecks it and a date checks
               // it. The guard above stops the Checked setter's own Value assignment from undoing
               // this one.
@@ -1166,7 +1166,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     /// </summary>
     private bool ShouldSerializeValue()
 		{
-			return this._isCheckedFieldCreated;
+			return this._isValueSet;
 		}
 
 		/// <summary>
