@@ -37,7 +37,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     private Color calendarTextColor = SystemColors.HighlightText;
     private Color calendarHighLightColor = SystemColors.Highlight;
     private Color calendarTodayRectColor = Color.Red;
-    private Color txtCalendarDayNamesFColor = SystemColors.WindowText;
+    private Color calendarDayNamesForeColor = SystemColors.WindowText;
     private bool _isValueSet = false;
     private bool _checked = true;
 
@@ -228,7 +228,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     {
       get
       {
-        return txtCalendarDayNamesFColor;
+        return calendarDayNamesForeColor;
       }
       set
       {
@@ -236,9 +236,9 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
         {
           throw new ArgumentException("Invalid value: Empty");
         }
-        if (!value.Equals(this.txtCalendarDayNamesFColor))
+        if (!value.Equals(this.calendarDayNamesForeColor))
         {
-          txtCalendarDayNamesFColor = value;
+          calendarDayNamesForeColor = value;
         }
       }
     }
