@@ -731,10 +731,10 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 
 					  // Field selection is reset only when the value changes between null and
 					  // non-null, because that changes which fields can be edited.
-					  bool doInitSelectField=this.dateTimeFieldPack.IsNull;
+					  bool wasNull=this.dateTimeFieldPack.IsNull;
 					  this.dateTimeFieldPack.Value=val;
-					  if ((doInitSelectField && !this.dateTimeFieldPack.IsNull) ||
-						  (!doInitSelectField && this.dateTimeFieldPack.IsNull))
+					  if ((wasNull && !this.dateTimeFieldPack.IsNull) ||
+						  (!wasNull && this.dateTimeFieldPack.IsNull))
 						SelectFirstEditableField();
 				  }
 				}
