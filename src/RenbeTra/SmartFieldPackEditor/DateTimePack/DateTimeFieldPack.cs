@@ -424,12 +424,12 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					}
 					else if(f.Name == FrameField.FieldName)
 					{
-						FrameField f2 = f as FrameField;
+						FrameField frameField = f as FrameField;
 						// The frame index is taken from the sub-second ticks only. 5000000 ticks
 						// at 30 fps rounds to frame 15.
-						long h = dt.Ticks % TimeSpan.TicksPerDay;
-						int msec = (int)(h % 10000000);
-						f.Value = (int)Math.Round((msec * (double)f2.FramesPerSecond / 10000000.0));
+						long ticksOfLastDay = dt.Ticks % TimeSpan.TicksPerDay;
+						int subSecondTicks = (int)(ticksOfLastDay % 10000000);
+						f.Value = (int)Math.Round((subSecondTicks * frameField.FramesPerSecond / 10000000.0));
 					}
 				}
 				
@@ -483,7 +483,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			// A day has 864000000000 ticks, so this is the time of day in ticks. Taking the
 			// remainder by 10000000 on the next line leaves only the part below one second.
 			long ticksOfLastDay = editedDate.Ticks % TimeSpan.TicksPerDay; // Every 10 ticks are 1 microsecond
-			int microSeconds = (int)(ticksOfLastDay % 10000000);
+			int subSecondTicks = (int)(ticksOfLastDay % 10000000);
 			object newValue = null;			
 
 			try
@@ -491,32 +491,32 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				if(editedField is DayOfMonthField)
 				{
 					DateTime dt = new DateTime(editedDate.Year,editedDate.Month,(int)value,editedDate.Hour,editedDate.Minute,editedDate.Second);
-					newValue = dt + new TimeSpan(microSeconds);
+					newValue = dt + new TimeSpan(subSecondTicks);
 				}
 				else if(editedField is MonthNameField || editedField is MonthField)
 				{
 					DateTime dt = new DateTime(editedDate.Year,(int)value,dayUpdateOnSetMonth > 0 ? dayUpdateOnSetMonth : editedDate.Day,editedDate.Hour,editedDate.Minute,editedDate.Second);
-					newValue = dt + new TimeSpan(microSeconds);
+					newValue = dt + new TimeSpan(subSecondTicks);
 				}
 				else if(editedField is YearField)
 				{
 					DateTime dt = new DateTime((int)value,editedDate.Month,dayUpdateOnSetMonth > 0 ? dayUpdateOnSetMonth : editedDate.Day,editedDate.Hour,editedDate.Minute,editedDate.Second);
-					newValue = dt + new TimeSpan(microSeconds);
+					newValue = dt + new TimeSpan(subSecondTicks);
 				}
 				else if(editedField is HourField)
 				{
 					DateTime dt = new DateTime(editedDate.Year,editedDate.Month,editedDate.Day,(int)value,editedDate.Minute,editedDate.Second);
-					newValue = dt + new TimeSpan(microSeconds);
+					newValue = dt + new TimeSpan(subSecondTicks);
 				}
 				else if(editedField is MinuteField)
 				{
 					DateTime dt = new DateTime(editedDate.Year,editedDate.Month,editedDate.Day,editedDate.Hour,(int)value,editedDate.Second);
-					newValue = dt + new TimeSpan(microSeconds);
+					newValue = dt + new TimeSpan(subSecondTicks);
 				}
 				else if(editedField is SecondField)
 				{
 					DateTime dt = new DateTime(editedDate.Year,editedDate.Month,editedDate.Day,editedDate.Hour,editedDate.Minute,(int)value);
-					newValue = dt + new TimeSpan(microSeconds);
+					newValue = dt + new TimeSpan(subSecondTicks);
 				}
 				else if(editedField is SecondFractionField )
 				{
