@@ -142,7 +142,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     private EventHandler dateChangedEvent;
     private HitTestInfo mouseOverArea = new HitTestInfo(HitArea.Nowhere);
     private HitTestInfo mouseClickArea = new HitTestInfo(HitArea.Nowhere);
-    private int minColWidth = 3;
+    private int minColumnGap = 3;
     private int rowsGap = 0;
     private string todayLabel = StringTable.GetString(4076);
     private string clearLabel = StringTable.GetString(4087);
@@ -553,15 +553,15 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     {
       get
       {
-        return this.minColWidth;
+        return this.minColumnGap;
       }
       set
       {
-        if( this.minColWidth != value )
+        if( this.minColumnGap != value )
         {
           if( value >= 0 )
           {
-            this.minColWidth = value;
+            this.minColumnGap = value;
             this.SetPartsRects();
             this.SizeAndMeasuresChanged();
           }
