@@ -984,7 +984,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       using (Graphics g = this.CreateGraphics())
       {
         const int gap = 5;
-        int m;
+        int maxWidth;
         int headerHeight = this.drawManager.GetCalendarHeaderHeight();
 
         using (Font boldFont = new Font(this.Font, FontStyle.Bold))
@@ -997,18 +997,18 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 
           // The month label is as wide as the widest month name in bold, so the header does not
           // change width from month to month.
-          m = 0;
+          maxWidth = 0;
           string[] monthNames = this.cultureInfo.DateTimeFormat.MonthNames;
           foreach (string name in monthNames)
           {
             int w = Win32Calls.GetTextExtent(g, name, boldFont).Width;
-            if (m < w)
-              m = w;
+            if (maxWidth < w)
+              maxWidth = w;
           }
           this.monthNameRect = new Rectangle(
               this.prevMonthRect.Right + gap,
               this.Padding.Top + (headerHeight - this.Font.Height) / 2,
-              ++m, this.Font.Height);
+              ++maxWidth, this.Font.Height);
 
           this.nextMonthRect = new Rectangle(
             this.monthNameRect.Right + gap,
@@ -1042,40 +1042,40 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
           this.headerRect = new Rectangle(0, this.Padding.Top, headerWidth, headerHeight);
 
           string[] abbrevDays = this.cultureInfo.DateTimeFormat.AbbreviatedDayNames;
-          int p = ((int)this.cultureInfo.DateTimeFormat.FirstDayOfWeek);
-          m = 0;
-          int p2 = this.Padding.Left;
-          int w2 = Win32Calls.GetTextExtent(g, StringTable.GetString(3953), this.Font).Width;
+          int firstDayOfWeek = ((int)this.cultureInfo.DateTimeFormat.FirstDayOfWeek);
+          maxWidth = 0;
+          int dayNameLeft = this.Padding.Left;
+          int minDayNameWidth = Win32Calls.GetTextExtent(g, StringTable.GetString(3953), this.Font).Width;
           // The column width is the widest abbreviated day name, but never less than the width of
           // one fixed reference string.
           for (int i = 0; i < 7; i++)
           {
-            string name = abbrevDays[(i + p) % 7];
-            int w = System.Math.Max(Win32Calls.GetTextExtent(g, name, this.Font).Width, w2);
-            if (m < w)
-              m = w;
+            string name = abbrevDays[(i + firstDayOfWeek) % 7];
+            int w = System.Math.Max(Win32Calls.GetTextExtent(g, name, this.Font).Width, minDayNameWidth);
+            if (maxWidth < w)
+              maxWidth = w;
           }
           int minGap = this.MinimumColumnGapWidth;
           // If the columns at minimum gap are narrower than the header, the gap grows so that the
           // seven columns fill the header width.
-          if (m * 7 + 6 * minGap + this.Padding.Size.Width < this.headerRect.Width)
+          if (maxWidth * 7 + 6 * minGap + this.Padding.Size.Width < this.headerRect.Width)
           {
-            minGap = (this.headerRect.Width - m * 7 - this.Padding.Size.Width) / 6;
+            minGap = (this.headerRect.Width - maxWidth * 7 - this.Padding.Size.Width) / 6;
           }
 
           int overallDaysWidth = 0;
           for (int i = 0; i < 7; i++)
           {
-            this.dayNamesRect[i] = new Rectangle(p2, this.headerRect.Bottom + this.Font.Height / 3, m, this.Font.Height);
+            this.dayNamesRect[i] = new Rectangle(dayNameLeft, this.headerRect.Bottom + this.Font.Height / 3, maxWidth, this.Font.Height);
             overallDaysWidth += this.dayNamesRect[i].Width;
-            p2 += this.dayNamesRect[i].Width + minGap;
+            dayNameLeft += this.dayNamesRect[i].Width + minGap;
           }
           // The extra 1 pixel lets the last column's right edge fit inside the width.
           overallDaysWidth += 6 * minGap + 1 + (this.Padding.Size.Width);
 
           this.dayNamesBaseRect = new Rectangle(0, this.headerRect.Bottom + this.Font.Height / 3, overallDaysWidth, this.Font.Height);
 
-          int p3 = this.dayNamesBaseRect.Bottom + this.Font.Height / 2 + this.RowGapHeight / 2;
+          int dayRowTop = this.dayNamesBaseRect.Bottom + this.Font.Height / 2 + this.RowGapHeight / 2;
           for (int i = 0; i < 6; i++)
           {
             for (int j = 0; j < 7; j++)
@@ -1084,11 +1084,11 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
               // touch and clicks in a gap still hit a day.
               this.daysRect[i, j] = new Rectangle(
                 this.dayNamesRect[j].Left - minGap / 2,
-                p3 - 1,
+                dayRowTop - 1,
                 this.dayNamesRect[j].Width + minGap,
                 this.Font.Height + 2);
             }
-            p3 += this.Font.Height + 2 + this.RowGapHeight;
+            dayRowTop += this.Font.Height + 2 + this.RowGapHeight;
           }
 
           // Whichever is wider, header or day grid, sets the width. The narrower block is moved by
