@@ -1336,10 +1336,10 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
         this.MouseClickArea.Hitarea == HitArea.NextYearButton, this.MouseOverArea.Hitarea == HitArea.NextYearButton);
 
       // Draw week days names
-      Rectangle existsRect = new Rectangle(this.dayNamesRect[0].Left,
+      Rectangle dayNamesInternalRect = new Rectangle(this.dayNamesRect[0].Left,
         this.dayNamesRect[0].Top, this.dayNamesRect[6].Right - this.dayNamesRect[0].Left, this.dayNamesRect[0].Height);
       this.drawManager.DrawCalendarDayNamesBackground(e.Graphics,
-        this.ConvertRect(this.dayNamesBaseRect), this.ConvertRect(existsRect));
+        this.ConvertRect(this.dayNamesBaseRect), this.ConvertRect(dayNamesInternalRect));
 
       int firstDayInWeek = ((int)this.cultureInfo.DateTimeFormat.FirstDayOfWeek);
       string[] abbrevDays = this.cultureInfo.DateTimeFormat.AbbreviatedDayNames;
