@@ -1217,9 +1217,9 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     /// </summary>
     private static void Color2HSL( Color c,out double h,out double s, out double l)
     {
-      double r  = (double)(c.R / 255.0);
-      double g  = (double)(c.G / 255.0);
-      double b = (double)(c.B / 255.0);
+      double r  = c.R / 255.0;
+      double g  = c.G / 255.0;
+      double b = c.B / 255.0;
 
 			double v;
 			double m;
