@@ -1207,8 +1207,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			G = GetColorComponent(temp1 , temp2 , h );
 			B = GetColorComponent(temp1 , temp2 , h - 1.0/3.0 );
 		}
-        Color c = Color.FromArgb( (int)Math.Round(R*255) , (int)Math.Round(G*255) , (int)Math.Round(B*255));
-        return c;
+        return Color.FromArgb( (int)Math.Round(R*255) , (int)Math.Round(G*255) , (int)Math.Round(B*255));
     }
 
     /// <summary>
