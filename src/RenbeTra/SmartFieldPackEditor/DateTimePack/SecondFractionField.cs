@@ -55,7 +55,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			// The typed digits are scaled to MaxChars places; with MaxChars 3, typing "5" gives 5
 			// * 10^(3-1) = 500.
 			int v = ValueCurrentlyInEdition * (int)Math.Pow(10, MaxChars - CurrentTypePos);
-			bool okForParent = OwnerFieldPack.ComputeAndSetValueFromField(this, v);
+			OwnerFieldPack.ComputeAndSetValueFromField(this, v);
 			EditionInProgress = false;
 		}
 
@@ -116,7 +116,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				if (nextValue == MaxValue + 1)
 					nextValue = MinValue;
 
-				bool okForParent = OwnerFieldPack.ComputeAndSetValueFromField(this, nextValue);
+				OwnerFieldPack.ComputeAndSetValueFromField(this, nextValue);
 			}
 			else if (CustomFormat[0] == 'F')
 			{
@@ -143,7 +143,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				currValue = nextValue;
 
 				nextValue = nextValue * (int)d;
-				bool okForParent = OwnerFieldPack.ComputeAndSetValueFromField(this, nextValue);
+				OwnerFieldPack.ComputeAndSetValueFromField(this, nextValue);
 				// The owner may have clamped or rejected the value, so the stepping state is
 				// resynchronized from the stored value.
 				if ((int)Value != nextValue)
@@ -165,7 +165,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 				if (prevValue == MinValue - 1)
 					prevValue = MaxValue;
 
-				bool okForParent = OwnerFieldPack.ComputeAndSetValueFromField(this, prevValue);
+				OwnerFieldPack.ComputeAndSetValueFromField(this, prevValue);
 			}
 			else if (CustomFormat[0] == 'F')
 			{

@@ -42,7 +42,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 		protected override void CommitChanges()
 		{
 			// Compute the new value and we are done !
-			bool setSuccess = this.OwnerFieldPack.ComputeAndSetValueFromField(this, this.ValueCurrentlyInEdition);
+			this.OwnerFieldPack.ComputeAndSetValueFromField(this, this.ValueCurrentlyInEdition);
 			base.CommitChanges();
 		}
 
