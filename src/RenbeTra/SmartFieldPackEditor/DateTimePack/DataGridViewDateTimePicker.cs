@@ -179,7 +179,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 		{
 			// Assumes a hosting grid with a current cell; the row and column are saved because the
 			// rebinding below can move the current cell.
-			bool read =  this.EditingControlDataGridView.EndEdit();
+			this.EditingControlDataGridView.EndEdit();
 			int rowindex = EditingControlDataGridView.CurrentCell.RowIndex;
 			int columnindex = EditingControlDataGridView.CurrentCell.ColumnIndex;
 			if (EditingControlDataGridView.DataSource != null)
