@@ -119,7 +119,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
         {
             // Cell editing uses a borderless layout with no separator gap, and automatic jumps to
             // the next field as each fills.
-            FieldPack pack = (FieldPack)GetFieldPack(TimeSpanFieldPack.FieldPackName);
+            FieldPack pack = GetFieldPack(TimeSpanFieldPack.FieldPackName);
             pack.FieldSeparatorWidth = 0;
             this.BorderStyle = BorderStyle.None;
             this.FixedWidth = false;

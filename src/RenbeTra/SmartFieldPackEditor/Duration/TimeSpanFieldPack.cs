@@ -199,14 +199,14 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 							case 'f':
 							case 'F':
 								precisionSize = token.Value.Length;
-								precisionField = new TimeSpanPrecisionField((string)token.Value, true);
+								precisionField = new TimeSpanPrecisionField(token.Value, true);
 								AddField(precisionField);
 								leadingTextFieldName = StaticFieldNamePrecision;
 								break;
 							case 't':
 							case 'T':
 								precisionSize = token.Value.Length;
-								precisionField = new TimeSpanPrecisionField((string)token.Value, false);
+								precisionField = new TimeSpanPrecisionField(token.Value, false);
 								AddField(precisionField);
 								leadingTextFieldName = StaticFieldNamePrecision;
 								break;
@@ -216,7 +216,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 								// culture: "v25" gives 25 fps. A bare "v" throws a
 								// FormatException.
 								double fps = double.Parse(token.Value.Substring(1));
-						frameField = new TimeSpanFrameField((string)token.Value, fps);
+						frameField = new TimeSpanFrameField(token.Value, fps);
 						AddField(frameField);
 						leadingTextFieldName = StaticFieldNameFrames;
 						break;
