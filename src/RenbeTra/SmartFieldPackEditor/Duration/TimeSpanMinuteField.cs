@@ -47,7 +47,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
       // At 59 with bound carrying enabled, and with minutes not the most significant field, one
       // minute is added to the whole span so the higher field rolls over.
       if (((TimeSpanFieldPack) this.OwnerFieldPack).ChangeValueAtFieldBounds && !((TimeSpanFieldPack) this.OwnerFieldPack).MinuteIsMostSignificantField && (int) this.Value == this.MaxValue)
-        this.OwnerFieldPack.Value = (object) ((TimeSpan) this.OwnerFieldPack.Value).Add(new TimeSpan(0, 1, 0));
+        this.OwnerFieldPack.Value = ((TimeSpan) this.OwnerFieldPack.Value).Add(new TimeSpan(0, 1, 0));
       else
         base.Increment();
     }
@@ -57,7 +57,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
       // At 0, one minute is removed from the span only when it is longer than one minute, so a
       // span of one minute or less never goes below zero this way.
       if (((TimeSpanFieldPack) this.OwnerFieldPack).ChangeValueAtFieldBounds && (int) this.Value == this.MinValue && (TimeSpan) this.OwnerFieldPack.Value > new TimeSpan(0, 1, 0))
-        this.OwnerFieldPack.Value = (object) ((TimeSpan) this.OwnerFieldPack.Value).Add(new TimeSpan(0, -1, 0));
+        this.OwnerFieldPack.Value = ((TimeSpan) this.OwnerFieldPack.Value).Add(new TimeSpan(0, -1, 0));
       else
         base.Decrement();
     }
