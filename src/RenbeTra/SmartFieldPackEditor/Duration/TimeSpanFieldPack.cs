@@ -360,7 +360,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 
 		protected override void UpdateFields()
 		{
-			long		t;
+			long		ticksInDay;
 
 			BeginUpdateFields();
 			if (!IsNull)
@@ -397,21 +397,21 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 					else if (field.Name == TimeSpanPrecisionField.FieldName)
 					{
 						TimeSpanPrecisionField tsp = field as TimeSpanPrecisionField;
-						t = ts.Ticks % TimeSpan.TicksPerDay;
-						// tmp holds the ticks within the current second, 0 to 9,999,999. For
+						ticksInDay = ts.Ticks % TimeSpan.TicksPerDay;
+						// ticksInSecond holds the ticks within the current second, 0 to 9,999,999. For
 						// example, 0.1234567 s with MaxChars 3 gives 1234567 / 10^4, which is
 						// truncated to 123.
-						int tmp = (int)(t % TimeSpan.TicksPerSecond);
+						int ticksInSecond = (int)(ticksInDay % TimeSpan.TicksPerSecond);
 						// keep only as many digits of the second's fraction as the field displays
-						field.Value = (int)((decimal)tmp / (decimal)Math.Pow(10, 7 - tsp.MaxChars));
+						field.Value = (int)((decimal)ticksInSecond / (decimal)Math.Pow(10, 7 - tsp.MaxChars));
 					}
 					else if (field.Name == TimeSpanFrameField.FieldName)
 					{
 						TimeSpanFrameField frame = field as TimeSpanFrameField;
-						t = ts.Ticks % TimeSpan.TicksPerDay;
-						int tmp = (int)(t % TimeSpan.TicksPerSecond);
+						ticksInDay = ts.Ticks % TimeSpan.TicksPerDay;
+						int ticksInSecond = (int)(ticksInDay % TimeSpan.TicksPerSecond);
 						//Frame = ms * fps / 1000
-						field.Value = (int)(Math.Round((double)tmp * frame.FramesPerSecond / TimeSpan.TicksPerSecond));
+						field.Value = (int)(Math.Round((double)ticksInSecond * frame.FramesPerSecond / TimeSpan.TicksPerSecond));
 					}
 				}
 			}
@@ -427,12 +427,12 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 			// An empty pack cannot be edited one field at a time, so the edit is refused.
 			if (this.val == null) return false;
 			TimeSpan	ts = (TimeSpan)this.val;
-			long		t;
-			t = ts.Ticks % TimeSpan.TicksPerDay;
+			long		ticksInDay;
+			ticksInDay = ts.Ticks % TimeSpan.TicksPerDay;
 
 			// The sub-second ticks are kept so that editing a larger field does not lose the
 			// fraction.
-			int normalizedPrecision = (int)(t % TimeSpan.TicksPerSecond);
+			int normalizedPrecision = (int)(ticksInDay % TimeSpan.TicksPerSecond);
 
 			try
 			{
