@@ -91,8 +91,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 		{
 			if (CustomFormat[0] == 'F')
 			{	//when "F" it is a fractionnal and we must fullfill to 7 characters (Ex: 35 means 3500000 ticks in the display)
-				int value = Int32.Parse(str) * (int)Math.Pow(10.0, (double)(MaxChars - str.Length));
-				return value;
+				return Int32.Parse(str) * (int)Math.Pow(10.0, (double)(MaxChars - str.Length));
 			}
 
 			else
@@ -130,7 +129,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 				// 'f' fields wrap from MaxValue to MinValue.
 				if (vn == MaxValue+1)
 						vn = MinValue;
-				bool result = OwnerFieldPack.ComputeAndSetValueFromField(this, vn);
+				OwnerFieldPack.ComputeAndSetValueFromField(this, vn);
 			}
 			else if(CustomFormat[0] == 'F')
 			{
@@ -151,7 +150,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 					_CurTypeValueAtFractionCreation = Text.Length;
 
 				int newValue = _CurValueAtFractionCreation*(int)dc;
-				bool result = OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
+				OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
 				// If the pack adjusted the value, for example by clamping, the counter is resynced
 				// to it.
 				if ((int)Value != newValue)
@@ -205,7 +204,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 					_CurTypeValueAtFractionCreation = this.Text.Length;
 
 				int newValue = _CurValueAtFractionCreation*(int)dc;
-				bool result = OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
+				OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
 				if ((int)Value != newValue)
 				{
 					_CurValueAtFractionCreation = (int)((int)Value / dc);
