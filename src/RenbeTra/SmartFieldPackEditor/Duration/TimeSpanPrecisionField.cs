@@ -62,8 +62,8 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 					//
 					// Fraction handling
 					//
-					if (_CurTypeValueAtFractionCreation != -1)
-						 return _CurValueAtFractionCreation.ToString(new string('0', _CurTypeValueAtFractionCreation));
+					if (_CurTextLengthAtFractionCreation != -1)
+						 return _CurValueAtFractionCreation.ToString(new string('0', _CurTextLengthAtFractionCreation));
 					else
 					{
 						// In the case the fraction seconds equal 0 => we have an empty field
@@ -139,15 +139,15 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 					_CurValueAtFractionCreation = (int)(MinValue / dc);
 				else
 				{
-					if (_CurTypeValueAtFractionCreation != -1)
+					if (_CurTextLengthAtFractionCreation != -1)
 						_CurValueAtFractionCreation = _CurValueAtFractionCreation + 1;
 					else
 						_CurValueAtFractionCreation = Int32.Parse(this.Text)+1;
 				}
 				// Keeps the current digit count so that repeated steps keep the same width until
 				// deselect or key press.
-				if (_CurTypeValueAtFractionCreation == -1)
-					_CurTypeValueAtFractionCreation = Text.Length;
+				if (_CurTextLengthAtFractionCreation == -1)
+					_CurTextLengthAtFractionCreation = Text.Length;
 
 				int newValue = _CurValueAtFractionCreation*(int)dc;
 				OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
@@ -195,13 +195,13 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 					_CurValueAtFractionCreation = (int)(MaxValue / dc);
 				else
 				{
-					if (_CurTypeValueAtFractionCreation != -1)
+					if (_CurTextLengthAtFractionCreation != -1)
 						_CurValueAtFractionCreation = _CurValueAtFractionCreation - 1;
 					else
 						_CurValueAtFractionCreation = Int32.Parse(this.Text)-1;
 				}
-				if (_CurTypeValueAtFractionCreation == -1)
-					_CurTypeValueAtFractionCreation = this.Text.Length;
+				if (_CurTextLengthAtFractionCreation == -1)
+					_CurTextLengthAtFractionCreation = this.Text.Length;
 
 				int newValue = _CurValueAtFractionCreation*(int)dc;
 				OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
@@ -217,14 +217,14 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 
 		public override void OnDeselect()
 		{
-			_CurTypeValueAtFractionCreation = -1;
+			_CurTextLengthAtFractionCreation = -1;
 			base.OnDeselect ();
 		}
 
 		public override void OnKeyPress(KeyPressEventArgs e, out bool outOfEdition)
 		{
 			// Typing or leaving the field ends the fixed-width stepping mode.
-			_CurTypeValueAtFractionCreation = -1;
+			_CurTextLengthAtFractionCreation = -1;
 			base.OnKeyPress (e, out outOfEdition);
 		}
 		
@@ -239,7 +239,7 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 		}
 
 
-		int _CurTypeValueAtFractionCreation = -1;
+		int _CurTextLengthAtFractionCreation = -1;
 		int _CurValueAtFractionCreation = -1;
 	}
 }
