@@ -125,18 +125,18 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 			}
 			if(CustomFormat[0] == 'f')
 			{
-				int vn = Int32.Parse(this.Text)+1;
+				int nextValue = Int32.Parse(this.Text)+1;
 				// 'f' fields wrap from MaxValue to MinValue.
-				if (vn == MaxValue+1)
-						vn = MinValue;
-				OwnerFieldPack.ComputeAndSetValueFromField(this, vn);
+				if (nextValue == MaxValue+1)
+						nextValue = MinValue;
+				OwnerFieldPack.ComputeAndSetValueFromField(this, nextValue);
 			}
 			else if(CustomFormat[0] == 'F')
 			{
 				//increment for the Fraction seconds.
-				double dc = Math.Pow(10.0, (double)(MaxChars - Text.Length));
-				if (Value.Equals(((int)(MaxValue / dc)) * (int)dc) || OwnerFieldPack.Value.Equals(OwnerFieldPack.MaxValue))
-					_CurValueAtFractionCreation = (int)(MinValue / dc);
+				double scale = Math.Pow(10.0, (double)(MaxChars - Text.Length));
+				if (Value.Equals(((int)(MaxValue / scale)) * (int)scale) || OwnerFieldPack.Value.Equals(OwnerFieldPack.MaxValue))
+					_CurValueAtFractionCreation = (int)(MinValue / scale);
 				else
 				{
 					if (_CurTextLengthAtFractionCreation != -1)
@@ -149,13 +149,13 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 				if (_CurTextLengthAtFractionCreation == -1)
 					_CurTextLengthAtFractionCreation = Text.Length;
 
-				int newValue = _CurValueAtFractionCreation*(int)dc;
+				int newValue = _CurValueAtFractionCreation*(int)scale;
 				OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
 				// If the pack adjusted the value, for example by clamping, the counter is resynced
 				// to it.
 				if ((int)Value != newValue)
 				{
-					_CurValueAtFractionCreation = (int)((int)Value / dc);
+					_CurValueAtFractionCreation = (int)((int)Value / scale);
 					OwnerFieldPack.OwnerEditor.Invalidate();
 				}
 			}
@@ -183,16 +183,16 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 
 			if(CustomFormat[0] == 'f')
 			{
-				int vn = Int32.Parse(this.Text)-1;
-				if (vn == MinValue-1)
-						vn = MaxValue;
-				OwnerFieldPack.ComputeAndSetValueFromField(this, vn);
+				int nextValue = Int32.Parse(this.Text)-1;
+				if (nextValue == MinValue-1)
+						nextValue = MaxValue;
+				OwnerFieldPack.ComputeAndSetValueFromField(this, nextValue);
 			}
 			else if(CustomFormat[0] == 'F')
 			{
-				double dc = Math.Pow(10.0, (double)(MaxChars - Text.Length));
+				double scale = Math.Pow(10.0, (double)(MaxChars - Text.Length));
 				if (Value.Equals(MinValue))
-					_CurValueAtFractionCreation = (int)(MaxValue / dc);
+					_CurValueAtFractionCreation = (int)(MaxValue / scale);
 				else
 				{
 					if (_CurTextLengthAtFractionCreation != -1)
@@ -203,11 +203,11 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 				if (_CurTextLengthAtFractionCreation == -1)
 					_CurTextLengthAtFractionCreation = this.Text.Length;
 
-				int newValue = _CurValueAtFractionCreation*(int)dc;
+				int newValue = _CurValueAtFractionCreation*(int)scale;
 				OwnerFieldPack.ComputeAndSetValueFromField(this, newValue);
 				if ((int)Value != newValue)
 				{
-					_CurValueAtFractionCreation = (int)((int)Value / dc);
+					_CurValueAtFractionCreation = (int)((int)Value / scale);
 					OwnerFieldPack.OwnerEditor.Invalidate();
 				}
 			}
