@@ -393,9 +393,9 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
                             // Focus moves to the first editable field only when the value switches
                             // between null and non-null, since the field layout differs between
                             // those states.
-                            bool b = _timepack.IsNull;
+                            bool wasNull = _timepack.IsNull;
                             _timepack.Value = newValue;
-                            if ((b == true && !_timepack.IsNull) || (b == false && _timepack.IsNull))
+                            if ((wasNull == true && !_timepack.IsNull) || (wasNull == false && _timepack.IsNull))
                                 this.SelectFirstEditableField();
                         }
                     }
