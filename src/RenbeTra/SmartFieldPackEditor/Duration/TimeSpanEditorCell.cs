@@ -30,16 +30,16 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
             {
                 // The cast throws if the cell sits in a column that is not a TimeSpanEditorColumn,
                 // since all settings live on the column.
-                TimeSpanEditorColumn TimeSpanEditorColumn = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
-                if (TimeSpanEditorColumn.AcceptsDeleteKey)
+                TimeSpanEditorColumn column = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
+                if (column.AcceptsDeleteKey)
                 {
                     return true;
                 }
             }
             else if (e.KeyCode == Keys.Back)
             {
-                TimeSpanEditorColumn TimeSpanEditorColumn = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
-                if (TimeSpanEditorColumn.AcceptsBackSpaceKey)
+                TimeSpanEditorColumn column = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
+                if (column.AcceptsBackSpaceKey)
                 {
                     return true;
                 }
@@ -84,37 +84,37 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
         {
             base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
 
-            DataGridViewTimeSpanEditor TimeSpanEditor = this.DataGridView.EditingControl as DataGridViewTimeSpanEditor;
+            DataGridViewTimeSpanEditor editor = this.DataGridView.EditingControl as DataGridViewTimeSpanEditor;
 
             // An empty cell gives a blank editor; PreviousValue is reset to zero so it does not
             // keep the value of a cell edited earlier.
             if (this.Value == DBNull.Value || this.Value == null)
             {
-                TimeSpanEditor.Value = null;
-                TimeSpanEditor.GetFieldPack(TimeSpanFieldPack.FieldPackName).PreviousValue = TimeSpan.Zero;
+                editor.Value = null;
+                editor.GetFieldPack(TimeSpanFieldPack.FieldPackName).PreviousValue = TimeSpan.Zero;
             }
             else
             {
                 // Throws NotSupportedException if the stored value cannot be read as a TimeSpan.
-                TimeSpanEditor.Value = TimeSpanSafeParse(this.Value);
+                editor.Value = TimeSpanSafeParse(this.Value);
             }
 
             // Settings are copied on every edit start because the editing control is shared across
             // cells.
-            TimeSpanEditorColumn TimeSpanEditorColumn = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
+            TimeSpanEditorColumn column = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
             
-            TimeSpanEditor.AcceptsDeleteKey = TimeSpanEditorColumn.AcceptsDeleteKey;
-            TimeSpanEditor.AcceptsBackSpaceKey = TimeSpanEditorColumn.AcceptsBackSpaceKey;
-            TimeSpanEditor.ShowUpDown = TimeSpanEditorColumn.ShowUpDown;
-            TimeSpanEditor.MinDuration = TimeSpanEditorColumn.MinDuration;
-            TimeSpanEditor.MaxDuration = TimeSpanEditorColumn.MaxDuration;
-            TimeSpanEditor.ChangeValueAtFieldBounds = TimeSpanEditorColumn.ChangeValueAtFieldBounds;
-            TimeSpanEditor.ShowCheckBox = TimeSpanEditorColumn.ShowCheckBox;
+            editor.AcceptsDeleteKey = column.AcceptsDeleteKey;
+            editor.AcceptsBackSpaceKey = column.AcceptsBackSpaceKey;
+            editor.ShowUpDown = column.ShowUpDown;
+            editor.MinDuration = column.MinDuration;
+            editor.MaxDuration = column.MaxDuration;
+            editor.ChangeValueAtFieldBounds = column.ChangeValueAtFieldBounds;
+            editor.ShowCheckBox = column.ShowCheckBox;
             // The checkbox clears the value to null rather than disabling it, which
             // ParseFormattedValue turns into DBNull.
-            if (TimeSpanEditorColumn.ShowCheckBox)
+            if (column.ShowCheckBox)
             {
-                TimeSpanEditor.CheckBoxMode = FieldPackEditor.CheckBoxModes.Nullify;
+                editor.CheckBoxMode = FieldPackEditor.CheckBoxModes.Nullify;
             }
         }
 
@@ -193,10 +193,10 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
         /// <param name="cellStyle">Cell style</param>
         public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
         {
-            DataGridViewTimeSpanEditor TimeSpanEditor = this.DataGridView.EditingControl as DataGridViewTimeSpanEditor;
+            DataGridViewTimeSpanEditor editor = this.DataGridView.EditingControl as DataGridViewTimeSpanEditor;
             // Reads from the editing control, not formattedValue, so this is only valid while a
             // DataGridViewTimeSpanEditor is editing.
-            if (TimeSpanEditor.Value == null)
+            if (editor.Value == null)
             {
                 return DBNull.Value;
             }
@@ -205,17 +205,17 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
             // double, ticks for long.
             if (this.ValueType == typeof(double))
             {
-                TimeSpan value = (TimeSpan)TimeSpanEditor.Value;
+                TimeSpan value = (TimeSpan)editor.Value;
                 // TotalSeconds keeps fractions, so 1.5 seconds is stored as 1.5, not 1.
                 return value.TotalSeconds;
             }
             if (this.ValueType == typeof(long))
             {
-                return ((TimeSpan)TimeSpanEditor.Value).Ticks;
+                return ((TimeSpan)editor.Value).Ticks;
             }
             if (this.ValueType == typeof(TimeSpan))
             {
-                return TimeSpanEditor.Value;
+                return editor.Value;
             }
             
             throw new NotSupportedException(this.ValueType.ToString() + StringTable.GetString(3490));
@@ -237,10 +237,10 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
                 return cellStyle.NullValue;
             }
 
-            TimeSpanEditorColumn TimeSpanEditorColumn = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
+            TimeSpanEditorColumn column = (TimeSpanEditorColumn)this.DataGridView.Columns[this.ColumnIndex];
             // A fresh field pack is built per call so the text uses the cell's Format and the
             // column's limits without touching the editing control.
-            TimeSpanFieldPack tsfp = new TimeSpanFieldPack(cellStyle.Format, TimeSpanEditorColumn.MinDuration, TimeSpanEditorColumn.MaxDuration);
+            TimeSpanFieldPack tsfp = new TimeSpanFieldPack(cellStyle.Format, column.MinDuration, column.MaxDuration);
             tsfp.Value = TimeSpanSafeParse(value);
             return tsfp.Text;
         }
