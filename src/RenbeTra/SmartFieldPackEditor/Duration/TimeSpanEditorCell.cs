@@ -205,9 +205,8 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
             // double, ticks for long.
             if (this.ValueType == typeof(double))
             {
-                TimeSpan value = (TimeSpan)editor.Value;
                 // TotalSeconds keeps fractions, so 1.5 seconds is stored as 1.5, not 1.
-                return value.TotalSeconds;
+                return ((TimeSpan)editor.Value).TotalSeconds;
             }
             if (this.ValueType == typeof(long))
             {
