@@ -86,13 +86,13 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 				{
 					// Only borrows from the previous second while the whole duration exceeds one
 					// frame; otherwise the base decrement applies at the lower bound.
-					if ((TimeSpan)OwnerFieldPack.Value > new TimeSpan((long)((1.0 / FramesPerSecond) * 10000000)))
+					if ((TimeSpan)OwnerFieldPack.Value > new TimeSpan((long)((1.0 / FramesPerSecond) * TimeSpan.TicksPerSecond)))
 					{
 						TimeSpan timeSpan = (TimeSpan)OwnerFieldPack.Value;
 						// Dropping milliseconds lands on the second boundary, and subtracting one
 						// frame gives the last frame of the previous second, e.g. 25 fps: 00:00:05
 						// minus 40 ms.
-						timeSpan = new TimeSpan(timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds) - new TimeSpan((long)((1.0 / FramesPerSecond) * 10000000));
+						timeSpan = new TimeSpan(timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds) - new TimeSpan((long)((1.0 / FramesPerSecond) * TimeSpan.TicksPerSecond));
 						OwnerFieldPack.Value = timeSpan;
 						return;
 					}
