@@ -42,8 +42,8 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
             if (CustomFormat[0] == 'H')
                 return value.ToString();
 
-            string customFormat = "{0:" + new string('0', MaxChars) + "}";
-            return string.Format(customFormat, (int)value);
+            string format = "{0:" + new string('0', MaxChars) + "}";
+            return string.Format(format, (int)value);
         }
 
         public override string Text

@@ -50,9 +50,9 @@ namespace RenbeTra.SmartFieldPackEditor.Duration
 
             // Variable length with prefix '0'
 
-            string customFormat = new string('0', MaxChars);
-            customFormat = "{0:" + customFormat + "}";
-            return string.Format(customFormat, (int)value);
+            string format = new string('0', MaxChars);
+            format = "{0:" + format + "}";
+            return string.Format(format, (int)value);
         }
 
         public override string Text
