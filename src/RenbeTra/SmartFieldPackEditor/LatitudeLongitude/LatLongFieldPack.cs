@@ -297,32 +297,29 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
 				// Minutes are rounded to Precision+3 places so a value such as 0.5 degrees gives
 				// exactly 30 minutes instead of 29.999..., which would truncate to 29.
 				decimal minutePart = Math.Round( (absValue - degreePart)*60, Precision+3);
-				int secondPart = (int)minutePart;
+				int wholeMinutes = (int)minutePart;
 				// Seconds are rounded to Precision places before truncation. For example, 10.5
-				// degrees gives degreePart 10, minutePart 30, fracPart 0.
-				decimal fracPart = decimal.Round((minutePart - secondPart)*60, Precision);
-				int precisionPart = (int)fracPart;
+				// degrees gives degreePart 10, minutePart 30, secondPart 0.
+				decimal secondPart = decimal.Round((minutePart - wholeMinutes)*60, Precision);
+				int wholeSeconds = (int)secondPart;
 
-				// The local names are offset by one unit: secondPart holds whole minutes and
-				// precisionPart holds whole seconds, so the minute field gets secondPart and the
-				// second field gets precisionPart.
 				foreach(Field f in this)
 				{
 					if (f.Name == LatLongDegreeField.FieldName)
 						f.Value = degreePart;
 					else if (f.Name == LatLongMinuteField.FieldName)
-						f.Value = secondPart;
+						f.Value = wholeMinutes;
 					else if (f.Name == LatLongSecondField.FieldName)
-						f.Value = precisionPart;
+						f.Value = wholeSeconds;
 					else if (f.Name == LatLongSignField.LatLongSignFieldName)
 						f.Value = theValue == 0 ? (decimal)1 : (decimal)Math.Sign(theValue);
 					else if (f.Name == LatLongPrecisionField.FieldName)
 						if (VisibleFields == LatLongEditor.VisibleFieldsMode.Deg)
 							f.Value = (int)((absValue-degreePart)*(decimal)(Math.Pow(10, ((LatLongPrecisionField)f).MaxChars)));
 						else if (VisibleFields == LatLongEditor.VisibleFieldsMode.DegMin)
-							f.Value = (int)((minutePart-secondPart)*(decimal)(Math.Pow(10, ((LatLongPrecisionField)f).MaxChars)));
+							f.Value = (int)((minutePart-wholeMinutes)*(decimal)(Math.Pow(10, ((LatLongPrecisionField)f).MaxChars)));
 						else
-							f.Value = (int)((fracPart-precisionPart)*(decimal)(Math.Pow(10, ((LatLongPrecisionField)f).MaxChars)));
+							f.Value = (int)((secondPart-wholeSeconds)*(decimal)(Math.Pow(10, ((LatLongPrecisionField)f).MaxChars)));
 				}
 			}
 			EndUpdateFields();
