@@ -346,11 +346,11 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
                             (v1 != null && mLatFP.IsNull) ||
                             (v1 != null && !v1.Equals(mLatFP.Value))))
                         {
-                            Boolean b = mLatFP.IsNull;
+                            Boolean wasNull = mLatFP.IsNull;
                             mLatFP.Value = v1;
                             // When null state flips either way, the caret moves back to the first
                             // editable field.
-                            if (b && !mLatFP.IsNull || !b && mLatFP.IsNull)
+                            if (wasNull && !mLatFP.IsNull || !wasNull && mLatFP.IsNull)
                                 SelectFirstEditableField();
                         }
                     }
@@ -397,10 +397,10 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
                             (v1 != null && mLongFP.IsNull) ||
                             (v1 != null && !v1.Equals(mLongFP.Value))))
                         {
-                            Boolean b = mLongFP.IsNull;
+                            Boolean wasNull = mLongFP.IsNull;
                             mLongFP.Value = v1;
                             // A change of null state reselects the first editable field.
-                            if (b && !mLongFP.IsNull || !b && mLongFP.IsNull)
+                            if (wasNull && !mLongFP.IsNull || !wasNull && mLongFP.IsNull)
                                 SelectFirstEditableField();
                         }
                     }
