@@ -325,29 +325,29 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
                 try
                 {
                     {
-                        Object v1 = value;
+                        Object newValue = value;
                         // Non-IConvertible values are converted to decimal through their
                         // TypeConverter if it can; otherwise they pass through unchanged.
-                        if (v1 != null && !(v1 is IConvertible))
+                        if (newValue != null && !(newValue is IConvertible))
                         {
-                            TypeConverter tc = System.ComponentModel.TypeDescriptor.GetConverter(v1);
+                            TypeConverter tc = System.ComponentModel.TypeDescriptor.GetConverter(newValue);
                             if (tc.CanConvertTo(typeof(Decimal)))
-                                v1 = tc.ConvertTo(v1, typeof(Decimal));
+                                newValue = tc.ConvertTo(newValue, typeof(Decimal));
                         }
                         // An empty string, the pack's null text, or DBNull all count as a null
                         // latitude.
-                        if ((v1 is String && ((mLatFP != null && mLatFP.NullString.Equals(v1)) || (v1 as String).Length == 0)) || v1 == System.DBNull.Value)
-                            v1 = null;
-                        mLatitude = v1;
+                        if ((newValue is String && ((mLatFP != null && mLatFP.NullString.Equals(newValue)) || (newValue as String).Length == 0)) || newValue == System.DBNull.Value)
+                            newValue = null;
+                        mLatitude = newValue;
                         // The pack is written only when null state or value differs, which avoids
                         // a ValueChanged event for an equal value.
                         if (mLatFP != null &&
-                            ((v1 == null && !mLatFP.IsNull) ||
-                            (v1 != null && mLatFP.IsNull) ||
-                            (v1 != null && !v1.Equals(mLatFP.Value))))
+                            ((newValue == null && !mLatFP.IsNull) ||
+                            (newValue != null && mLatFP.IsNull) ||
+                            (newValue != null && !newValue.Equals(mLatFP.Value))))
                         {
                             Boolean wasNull = mLatFP.IsNull;
-                            mLatFP.Value = v1;
+                            mLatFP.Value = newValue;
                             // When null state flips either way, the caret moves back to the first
                             // editable field.
                             if (wasNull && !mLatFP.IsNull || !wasNull && mLatFP.IsNull)
@@ -379,26 +379,26 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
                 try
                 {
                     {                        
-                        Object v1 = value;
+                        Object newValue = value;
                         // Same normalisation as Latitude: non-IConvertible values go through their
                         // TypeConverter to decimal.
-                        if (v1 != null && !(v1 is IConvertible))
+                        if (newValue != null && !(newValue is IConvertible))
                         {
-                            TypeConverter tc = System.ComponentModel.TypeDescriptor.GetConverter(v1);
+                            TypeConverter tc = System.ComponentModel.TypeDescriptor.GetConverter(newValue);
                             if (tc.CanConvertTo(typeof(Decimal)))
-                                v1 = tc.ConvertTo(v1, typeof(Decimal));
+                                newValue = tc.ConvertTo(newValue, typeof(Decimal));
                         }
                         // Empty string, the pack's null text, or DBNull become null.
-                        if ((v1 is String && ((mLongFP != null && mLongFP.NullString.Equals(v1)) || (v1 as String).Length == 0)) || v1 == System.DBNull.Value)
-                            v1 = null;
-                        mLongitude = v1;
+                        if ((newValue is String && ((mLongFP != null && mLongFP.NullString.Equals(newValue)) || (newValue as String).Length == 0)) || newValue == System.DBNull.Value)
+                            newValue = null;
+                        mLongitude = newValue;
                         if (mLongFP != null &&
-                            ((v1 == null && !mLongFP.IsNull) ||
-                            (v1 != null && mLongFP.IsNull) ||
-                            (v1 != null && !v1.Equals(mLongFP.Value))))
+                            ((newValue == null && !mLongFP.IsNull) ||
+                            (newValue != null && mLongFP.IsNull) ||
+                            (newValue != null && !newValue.Equals(mLongFP.Value))))
                         {
                             Boolean wasNull = mLongFP.IsNull;
-                            mLongFP.Value = v1;
+                            mLongFP.Value = newValue;
                             // A change of null state reselects the first editable field.
                             if (wasNull && !mLongFP.IsNull || !wasNull && mLongFP.IsNull)
                                 SelectFirstEditableField();
