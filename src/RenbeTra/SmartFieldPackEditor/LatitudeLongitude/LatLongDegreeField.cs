@@ -50,7 +50,6 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
 
     public override void Increment()
     {
-	    decimal v = (decimal)OwnerFieldPack.Value;
 	    int iValue = ValueCurrentlyInEdition;
 	    decimal floatingValue = FloatingValue;
 
@@ -86,7 +85,6 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
 
     public override void GoEnd()
     {
-      decimal v = (decimal)OwnerFieldPack.Value;
       decimal floatingValue = FloatingValue;
       int iValue;
 
