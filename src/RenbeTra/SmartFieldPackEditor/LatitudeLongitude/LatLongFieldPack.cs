@@ -16,7 +16,7 @@ namespace RenbeTra.SmartFieldPackEditor.LatitudeLongitude
 		public LatLongFieldPack(LatLongEditor.VisibleFieldsMode visibleFields, int precision):base()
 		{
 			// The starting value is decimal zero, not null.
-			PreviousValue = (object)((decimal)0);
+			PreviousValue = (decimal)0;
 			this.Precision = precision;
 			this.VisibleFields = visibleFields;
 		}
