@@ -5,6 +5,7 @@ namespace Support {
     using System.Runtime.InteropServices;
     using System.Security;
     using System.Windows.Forms;
+    using System.Windows.Forms.VisualStyles;
 
     /// <summary>
     /// Every public member is static or acts on one packed int, so copies of this struct behave

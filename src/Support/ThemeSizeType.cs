@@ -1,9 +1,0 @@
-namespace Support
-{
-    /// <summary>
-    /// Size kind (THEMESIZE) of VisualStyleHelper.GetPartSize.
-    /// </summary>
-    internal enum ThemeSizeType
-    {
-    }
-}
