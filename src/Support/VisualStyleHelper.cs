@@ -379,7 +379,7 @@ namespace Support {
 			}
 		}
 
-        public Color GetColor(int state, ThemeColorProperty prop) {
+        public Color GetColor(int state, ColorProperty prop) {
 			return GetColorInternal(state, (int)prop);
 		}
 
@@ -410,7 +410,7 @@ namespace Support {
 			}
 		}
 
-        public int GetMetric(int state, ThemeIntProperty prop) {
+        public int GetMetric(int state, IntegerProperty prop) {
 			if (!AreThemesActive) {
 				// Do Nothing
 				return 0;
@@ -428,7 +428,7 @@ namespace Support {
 			return 0;
 		}
 
-        public string GetFilename(int state, ThemeStringProperty prop) {
+        public string GetFilename(int state, FilenameProperty prop) {
 			if (!AreThemesActive) {
 				// Do Nothing
 				return null;
@@ -447,7 +447,7 @@ namespace Support {
 			return null;
 		}
 
-        public Rectangle GetMarginRectangle(int state, Rectangle bounds, ThemeRectProperty prop) {
+        public Rectangle GetMarginRectangle(int state, Rectangle bounds, MarginProperty prop) {
 			if (!AreThemesActive) {
 				// Do Nothing
 				return bounds;

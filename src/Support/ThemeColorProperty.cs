@@ -1,9 +1,0 @@
-namespace Support
-{
-    /// <summary>
-    /// Colour property ids (TMT_*) of VisualStyleHelper.GetColor.
-    /// </summary>
-    internal enum ThemeColorProperty
-    {
-    }
-}

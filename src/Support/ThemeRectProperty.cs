@@ -1,9 +1,0 @@
-namespace Support
-{
-    /// <summary>
-    /// Margin property ids (TMT_*) of VisualStyleHelper.GetMarginRectangle.
-    /// </summary>
-    internal enum ThemeRectProperty
-    {
-    }
-}

@@ -1,9 +1,0 @@
-namespace Support
-{
-    /// <summary>
-    /// File name property ids (TMT_*) of VisualStyleHelper.GetFilename.
-    /// </summary>
-    internal enum ThemeStringProperty
-    {
-    }
-}
