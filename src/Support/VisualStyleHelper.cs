@@ -361,7 +361,7 @@ namespace Support {
 			}
 		}
 
-        public void DrawText(IntPtr hdc, int state, Rectangle bounds, string text, bool grayed, TextDrawFlags flags) {
+        public void DrawText(IntPtr hdc, int state, Rectangle bounds, string text, bool grayed, TextFormatFlags flags) {
 			if (!AreThemesActive) {
 				// Do Nothing
 				return;

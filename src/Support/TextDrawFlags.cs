@@ -1,9 +1,0 @@
-namespace Support
-{
-    /// <summary>
-    /// DT_* text format flags of VisualStyleHelper.DrawText (DrawThemeText).
-    /// </summary>
-    internal enum TextDrawFlags
-    {
-    }
-}
