@@ -12,11 +12,11 @@ namespace Support {
     /// independently.
     /// </summary>
     internal struct VisualStyleHelper {
-		private const int TEXTSTATEDEF_CLASSMASK = 0x000000ff;
-		private const int TEXTSTATEDEF_PARTSHIFT = 8;
-		private const int TEXTSTATEDEF_PARTMASK = 0x0000ffff;
-		private const int TEXTSTATEDEF_STATESHIFT = 24;
-		private const int TEXTSTATEDEF_STATEMASK = 0xff;
+		private const int THEMECLASSDEF_PARTMASK = 0x000000ff;
+		private const int THEMECLASSDEF_CLASSSHIFT = 8;
+		private const int THEMECLASSDEF_CLASSMASK = 0x0000ffff;
+		private const int THEMECLASSDEF_SUBAPPSHIFT = 24;
+		private const int THEMECLASSDEF_SUBAPPMASK = 0xff;
 		private const int CLASSNAME_COUNT = 25;
 		private const int SUBAPPNAME_COUNT = 15;
 		private const int TMT_TEXTCOLOR = 3803;
@@ -264,31 +264,31 @@ namespace Support {
 
 		public String SubAppName {
 			get {
-				return GetString(s_appNames, TEXTSTATEDEF_STATESHIFT, TEXTSTATEDEF_STATEMASK);
+				return GetString(s_appNames, THEMECLASSDEF_SUBAPPSHIFT, THEMECLASSDEF_SUBAPPMASK);
 			}
 
 			set {
-				SetString(s_appNames, SUBAPPNAME_COUNT, TEXTSTATEDEF_STATESHIFT, TEXTSTATEDEF_STATEMASK, value);
+				SetString(s_appNames, SUBAPPNAME_COUNT, THEMECLASSDEF_SUBAPPSHIFT, THEMECLASSDEF_SUBAPPMASK, value);
 			}
 		}
 
 		public String ClassList {
 			get {
-				return GetString(s_classNames, TEXTSTATEDEF_PARTSHIFT, TEXTSTATEDEF_PARTMASK);
+				return GetString(s_classNames, THEMECLASSDEF_CLASSSHIFT, THEMECLASSDEF_CLASSMASK);
 			}
 
 			set {
-				SetString(s_classNames, CLASSNAME_COUNT, TEXTSTATEDEF_PARTSHIFT, TEXTSTATEDEF_PARTMASK, value);
+				SetString(s_classNames, CLASSNAME_COUNT, THEMECLASSDEF_CLASSSHIFT, THEMECLASSDEF_CLASSMASK, value);
 			}
 		}
 
 		public int PartId {
 			get {
-				return m_ThemeClassDef & TEXTSTATEDEF_CLASSMASK;
+				return m_ThemeClassDef & THEMECLASSDEF_PARTMASK;
 			}
 
 			set {
-				m_ThemeClassDef = (m_ThemeClassDef & ~TEXTSTATEDEF_CLASSMASK) | (value & TEXTSTATEDEF_CLASSMASK);
+				m_ThemeClassDef = (m_ThemeClassDef & ~THEMECLASSDEF_PARTMASK) | (value & THEMECLASSDEF_PARTMASK);
 			}
 		}
 
@@ -542,7 +542,7 @@ namespace Support {
 			/// UxThemeControl after SetWindowTheme has applied that name to the window.
 			/// </summary>
 			public ThemeHandle(VisualStyleHelper renderer) {
-				bool hasSubAppName = (renderer.m_ThemeClassDef >> TEXTSTATEDEF_STATESHIFT) != 0;
+				bool hasSubAppName = (renderer.m_ThemeClassDef >> THEMECLASSDEF_SUBAPPSHIFT) != 0;
 
 				if (hasSubAppName) {
 					String nameStr = renderer.SubAppName;
@@ -554,7 +554,7 @@ namespace Support {
 				}
 
 				if (!hasSubAppName) {
-					int index = (renderer.m_ThemeClassDef >> TEXTSTATEDEF_PARTSHIFT) & TEXTSTATEDEF_PARTMASK;
+					int index = (renderer.m_ThemeClassDef >> THEMECLASSDEF_CLASSSHIFT) & THEMECLASSDEF_CLASSMASK;
 
 					// The index is 1-based, and 0 means no class list. For example, index 3
 					// selects cachedRenderers[2], and any index past the cache length falls
