@@ -28,7 +28,7 @@ namespace Support {
 
         private static Control s_flushControl;
         private static Control UxThemeControl;
-        private static Control s_killFocusControl;
+        private static Control s_themeChangeWatcher;
 
         int m_ThemeClassDef;
 		static ArrayList s_classNames;
@@ -122,8 +122,8 @@ namespace Support {
 			}
 			// The watcher is created even without a message loop. It is what calls ResetState on a
 			// theme change.
-			if (s_killFocusControl == null) {
-				s_killFocusControl = new ThemeChangeWatcher();
+			if (s_themeChangeWatcher == null) {
+				s_themeChangeWatcher = new ThemeChangeWatcher();
 			}
 		}
 
