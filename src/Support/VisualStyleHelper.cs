@@ -26,7 +26,7 @@ namespace Support {
 		private static bool _isPlatformSupported;
 		private static Version _comCtlVersion;
 
-        private static Control s_flushControl;
+        private static Control s_cachedThemeControl;
         private static Control UxThemeControl;
         private static Control s_themeChangeWatcher;
 
@@ -113,7 +113,7 @@ namespace Support {
 					}
 
 					if (UxThemeControl == null) {
-						s_flushControl = new HiddenControl();
+						s_cachedThemeControl = new HiddenControl();
 						UxThemeControl = new HiddenControl();
 					}
 
@@ -564,10 +564,10 @@ namespace Support {
 
 						ThemeHandle h = cachedRenderers[index];
 
-						// A cached handle is opened lazily on s_flushControl. ResetState replaces
+						// A cached handle is opened lazily on s_cachedThemeControl. ResetState replaces
 						// the array after a theme change, so the next call reopens the handle.
 						if (h.handle == IntPtr.Zero) {
-							h.handle = NativeMethods.UxTheme.OpenThemeData(s_flushControl.Handle, renderer.ClassList);
+							h.handle = NativeMethods.UxTheme.OpenThemeData(s_cachedThemeControl.Handle, renderer.ClassList);
 
 							cachedRenderers[index] = h;
 						}
