@@ -354,7 +354,7 @@ namespace Support {
 					NativeMethods.NativeRect rectB = new NativeMethods.NativeRect(bounds);
 					NativeMethods.ThemeBackgroundInfo opts = new NativeMethods.ThemeBackgroundInfo();
 					opts.Size = Marshal.SizeOf(typeof(NativeMethods.ThemeBackgroundInfo));
-					opts.State = (int)options;
+					opts.Flags = (int)options;
 					opts.ClipRect = new NativeMethods.NativeRect(cliprectangle);
 					NativeMethods.UxTheme.DrawThemeBackgroundEx(handle.Handle, hdc, PartId, state, ref rectB, ref opts);
 				}
@@ -691,7 +691,7 @@ namespace Support {
 
 			public struct ThemeBackgroundInfo {
 				public int Size;
-				public int State;
+				public int Flags;
 				public NativeRect ClipRect;
 			}
 
