@@ -456,11 +456,11 @@ namespace Support {
 			using (ThemeHandle handle = new ThemeHandle(this)) {
 				if (handle.IsValid) {
 					NativeMethods.NativeRect rectB = new NativeMethods.NativeRect(bounds);
-					int[] rect = new int[4];
-					if (NativeMethods.UxTheme.GetThemeMargins(handle.Handle, IntPtr.Zero, PartId, state, (int)prop, ref rectB, rect) == 0x00000000) {
+					int[] margins = new int[4];
+					if (NativeMethods.UxTheme.GetThemeMargins(handle.Handle, IntPtr.Zero, PartId, state, (int)prop, ref rectB, margins) == 0x00000000) {
 						// The order of the margins array is left, right, top, bottom. For example,
 						// margins {2,3,1,4} on (0,0,100,50) give LTRB (2,1,97,46).
-						return Rectangle.FromLTRB(bounds.X + rect[0], bounds.Y + rect[2], bounds.Right - rect[1], bounds.Bottom - rect[3]);
+						return Rectangle.FromLTRB(bounds.X + margins[0], bounds.Y + margins[2], bounds.Right - margins[1], bounds.Bottom - margins[3]);
 					}
 				}
 			}
