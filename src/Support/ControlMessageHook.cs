@@ -26,9 +26,9 @@ namespace Support {
                     return;
                 }
 
-                // The thread id is looked up once from the control's window and then cached.
-                if (ThreadId == 0) {
-                    global::RenbeTra.SmartFieldPackEditor.Win32Calls.GetWindowThreadProcessId(new System.Runtime.InteropServices.HandleRef(control, control.Handle), out this.ThreadId);
+                // The process id is looked up once from the control's window and then cached.
+                if (ProcessId == 0) {
+                    global::RenbeTra.SmartFieldPackEditor.Win32Calls.GetWindowThreadProcessId(new System.Runtime.InteropServices.HandleRef(control, control.Handle), out this.ProcessId);
                 }
 
                 // The delegate targets a small wrapper that holds this hook weakly, so the native
@@ -75,7 +75,7 @@ namespace Support {
                 global::RenbeTra.SmartFieldPackEditor.Win32Calls.GetWindowThreadProcessId(new System.Runtime.InteropServices.HandleRef(null, hwnd), out processId);
                 // Messages whose looked-up id differs from the cached one clear Hooked, which
                 // uninstalls the hook.
-                if (processId != this.ThreadId) {
+                if (processId != this.ProcessId) {
                     Hooked = false;
                     return false;
                 }
@@ -153,7 +153,7 @@ namespace Support {
         private System.Runtime.InteropServices.GCHandle hookProcHandle;
         private bool processing = false;
 
-        internal int ThreadId;
+        internal int ProcessId;
         private System.IntPtr hookHandle     = System.IntPtr.Zero;
 
         private class WeakHookTarget {
