@@ -54,7 +54,7 @@ namespace Support {
             if (code >= 0) {
                 global::RenbeTra.SmartFieldPackEditor.Win32Calls.CWPSTRUCT message = (global::RenbeTra.SmartFieldPackEditor.Win32Calls.CWPSTRUCT) System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, typeof (global::RenbeTra.SmartFieldPackEditor.Win32Calls.CWPSTRUCT));
 
-                if (this.ProcessMessage(message.hwnd, message.message, (System.IntPtr)message.wParam, (System.IntPtr)message.lParam)) {
+                if (this.ProcessMessage(message.hwnd, message.message, message.wParam, message.lParam)) {
                     // A nonzero result stops the message from being passed to the next hook.
                     return new System.IntPtr(1);
                 }
