@@ -45,9 +45,9 @@ namespace Support
                 return type;
             // The assembly-qualified part after the first comma is dropped, because
             // Assembly.GetType expects only the type's full name.
-            int num = typeName.IndexOf(',');
-            if (num != -1)
-                typeName = typeName.Substring(0, num);
+            int commaIndex = typeName.IndexOf(',');
+            if (commaIndex != -1)
+                typeName = typeName.Substring(0, commaIndex);
             return referenceType.Assembly.GetType(typeName);
     }
 
