@@ -58,10 +58,10 @@ namespace Support
     public static int ComputeXorHash(
       string[] values)
     {
-            int num = 0;
-            foreach (string c1 in values)
-                num ^= c1.GetHashCode();
-            return num;
+            int hash = 0;
+            foreach (string value in values)
+                hash ^= value.GetHashCode();
+            return hash;
     }
 
     public static ControlStyles DoubleBufferStyle
