@@ -39,7 +39,7 @@ namespace Support
       Type referenceType)
     {
             if (typeName == null || typeName.Length == 0)
-                return (Type) null;
+                return null;
             Type type = Type.GetType(typeName);
             if ((object) type != null)
                 return type;
