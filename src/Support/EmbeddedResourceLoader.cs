@@ -117,7 +117,7 @@ namespace Support
 			// concurrent requests.
 			lock (loadedAssemblies)
 			{
-				Assembly objExecutingAssemblies = null;
+				Assembly resolvedAssembly = null;
 				string strAssemblyName = args.Name;
 				string resourceName2 = string.Empty;
 				string storedName = null;
@@ -126,9 +126,9 @@ namespace Support
 					// Matches the stored name with the same simple name as the requested one.
 					if (GetShortName(requestedAssembly) == GetShortName(strAssemblyName))
 					{
-						objExecutingAssemblies = loadedAssemblies[requestedAssembly] as Assembly;
-						if (objExecutingAssemblies != null)
-							return objExecutingAssemblies;
+						resolvedAssembly = loadedAssemblies[requestedAssembly] as Assembly;
+						if (resolvedAssembly != null)
+							return resolvedAssembly;
 
 						resourceName2 = assemblyResourceNames[requestedAssembly] as string;
 						storedName = requestedAssembly;
@@ -174,7 +174,7 @@ namespace Support
                             // try to load the satellite assembly
                             if (pdbBuffer == null)
                             {
-                                objExecutingAssemblies = Assembly.Load(buffer);
+                                resolvedAssembly = Assembly.Load(buffer);
                             }
                             else
                             {
@@ -182,11 +182,11 @@ namespace Support
                                 // them.
                                 try
                                 {
-                                    objExecutingAssemblies = Assembly.Load(buffer, pdbBuffer);
+                                    resolvedAssembly = Assembly.Load(buffer, pdbBuffer);
                                 }
                                 catch (Exception)
                                 {
-                                    objExecutingAssemblies = Assembly.Load(buffer);
+                                    resolvedAssembly = Assembly.Load(buffer);
                                 }
                             }
 						}
@@ -216,12 +216,12 @@ namespace Support
 								WriteTempFile(pdbBuffer, resourceName2, name, StringTable.GetString(16622));
                             }
 							
-							objExecutingAssemblies = Assembly.LoadFile(fileName);
+							resolvedAssembly = Assembly.LoadFile(fileName);
 						}
 
 						// Cached under the stored name, the key the lookup above reads.
-						loadedAssemblies[storedName] = objExecutingAssemblies;
-						return objExecutingAssemblies;
+						loadedAssemblies[storedName] = resolvedAssembly;
+						return resolvedAssembly;
 					}
 				}
 
