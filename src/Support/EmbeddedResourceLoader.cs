@@ -121,17 +121,17 @@ namespace Support
 				string strAssemblyName = args.Name;
 				string resourceName2 = string.Empty;
 				string storedName = null;
-				foreach (string requestedAssembly in assemblyResourceNames.Keys)
+				foreach (string mergedAssemblyName in assemblyResourceNames.Keys)
 				{
 					// Matches the stored name with the same simple name as the requested one.
-					if (GetShortName(requestedAssembly) == GetShortName(strAssemblyName))
+					if (GetShortName(mergedAssemblyName) == GetShortName(strAssemblyName))
 					{
-						resolvedAssembly = loadedAssemblies[requestedAssembly] as Assembly;
+						resolvedAssembly = loadedAssemblies[mergedAssemblyName] as Assembly;
 						if (resolvedAssembly != null)
 							return resolvedAssembly;
 
-						resourceName2 = assemblyResourceNames[requestedAssembly] as string;
-						storedName = requestedAssembly;
+						resourceName2 = assemblyResourceNames[mergedAssemblyName] as string;
+						storedName = mergedAssemblyName;
 						break;
 					}
 				}
