@@ -119,7 +119,7 @@ namespace Support
 			{
 				Assembly resolvedAssembly = null;
 				string strAssemblyName = args.Name;
-				string resourceName2 = string.Empty;
+				string assemblyResourceName = string.Empty;
 				string storedName = null;
 				foreach (string mergedAssemblyName in assemblyResourceNames.Keys)
 				{
@@ -130,20 +130,20 @@ namespace Support
 						if (resolvedAssembly != null)
 							return resolvedAssembly;
 
-						resourceName2 = assemblyResourceNames[mergedAssemblyName] as string;
+						assemblyResourceName = assemblyResourceNames[mergedAssemblyName] as string;
 						storedName = mergedAssemblyName;
 						break;
 					}
 				}
 
                 // No match means another resolver may handle the request.
-                if (resourceName2.Length == 0)
+                if (assemblyResourceName.Length == 0)
                     return null;
                 
                 Assembly currentAssembly = Assembly.GetExecutingAssembly();
 				foreach (string resourceName in currentAssembly.GetManifestResourceNames())
 				{
-                    if (resourceName == resourceName2)
+                    if (resourceName == assemblyResourceName)
                     {
                         Stream stm = currentAssembly.GetManifestResourceStream(resourceName);
                         byte[] buffer = ResourceDecompressor.DecodeResource(stm);
@@ -154,11 +154,11 @@ namespace Support
                         {
 							// The symbols resource name is the assembly's resource name with a
 							// suffix added; a missing or unreadable one is ignored.
-							resourceName2 += StringTable.GetString(16610);
+							assemblyResourceName += StringTable.GetString(16610);
                             // If we have a PDB file to go with the DLL we add that as well..
                             foreach (string pdbResourceName in currentAssembly.GetManifestResourceNames())
                             {
-                                if (pdbResourceName == resourceName2)
+                                if (pdbResourceName == assemblyResourceName)
                                 {
                                     Stream pdbStream = currentAssembly.GetManifestResourceStream(pdbResourceName);
                                     pdbBuffer = ResourceDecompressor.DecodeResource(pdbStream);
@@ -208,12 +208,12 @@ namespace Support
 							// Images that cannot load from memory are written to a temp subfolder
 							// named after the resource and loaded from disk.
 							string name = GetShortName(strAssemblyName);
-							string fileName = WriteTempFile(buffer, resourceName2, name, StringTable.GetString(16613));							
+							string fileName = WriteTempFile(buffer, assemblyResourceName, name, StringTable.GetString(16613));							
 							
                             // Also check to see if there is a accompanying PDB file for this satellite assembly
                             if (pdbBuffer != null)
                             {
-								WriteTempFile(pdbBuffer, resourceName2, name, StringTable.GetString(16622));
+								WriteTempFile(pdbBuffer, assemblyResourceName, name, StringTable.GetString(16622));
                             }
 							
 							resolvedAssembly = Assembly.LoadFile(fileName);
