@@ -428,8 +428,8 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 						// The frame index is taken from the sub-second ticks only. 5000000 ticks
 						// at 30 fps rounds to frame 15.
 						long ticksOfLastDay = dt.Ticks % TimeSpan.TicksPerDay;
-						int subSecondTicks = (int)(ticksOfLastDay % 10000000);
-						f.Value = (int)Math.Round((subSecondTicks * frameField.FramesPerSecond / 10000000.0));
+						int subSecondTicks = (int)(ticksOfLastDay % TimeSpan.TicksPerSecond);
+						f.Value = (int)Math.Round((subSecondTicks * frameField.FramesPerSecond / TimeSpan.TicksPerSecond));
 					}
 				}
 				
@@ -483,7 +483,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 			// A day has 864000000000 ticks, so this is the time of day in ticks. Taking the
 			// remainder by 10000000 on the next line leaves only the part below one second.
 			long ticksOfLastDay = editedDate.Ticks % TimeSpan.TicksPerDay; // Every 10 ticks are 1 microsecond
-			int subSecondTicks = (int)(ticksOfLastDay % 10000000);
+			int subSecondTicks = (int)(ticksOfLastDay % TimeSpan.TicksPerSecond);
 			object newValue = null;			
 
 			try
@@ -528,7 +528,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
 					DateTime dt = new DateTime(editedDate.Year,editedDate.Month,editedDate.Day,editedDate.Hour,editedDate.Minute,editedDate.Second);
 					// Frame number divided by frames per second gives seconds, and multiplying by
 					// 10^7 gives ticks. Frame 12 at 25 fps adds 0.48 s, which is 4800000 ticks.
-					newValue = dt + new TimeSpan( (long)((int)value / (editedField as FrameField).FramesPerSecond * 10000000.0) );
+					newValue = dt + new TimeSpan( (long)((int)value / (editedField as FrameField).FramesPerSecond * TimeSpan.TicksPerSecond) );
 				}
 			
 				if(newValue != null)
