@@ -21,9 +21,9 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       // Switches between AM and PM by moving 12 hours, which keeps the date and the hour within
       // its half of the day. Decrement does the same thing.
       if (dateTime.Hour < 12)
-        this.OwnerFieldPack.Value = (object) dateTime.AddHours(12.0);
+        this.OwnerFieldPack.Value = dateTime.AddHours(12.0);
       else
-        this.OwnerFieldPack.Value = (object) dateTime.AddHours(-12.0);
+        this.OwnerFieldPack.Value = dateTime.AddHours(-12.0);
     }
 
     public override void Decrement() => this.Increment();
@@ -36,7 +36,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       DateTime dateTime = (DateTime) this.OwnerFieldPack.Value;
       if (dateTime.Hour < 12)
         return;
-      this.OwnerFieldPack.Value = (object) dateTime.AddHours(-12.0);
+      this.OwnerFieldPack.Value = dateTime.AddHours(-12.0);
     }
 
     public override void GoEnd()
@@ -44,7 +44,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       DateTime dateTime = (DateTime) this.OwnerFieldPack.Value;
       if (dateTime.Hour >= 12)
         return;
-      this.OwnerFieldPack.Value = (object) dateTime.AddHours(12.0);
+      this.OwnerFieldPack.Value = dateTime.AddHours(12.0);
     }
 
     public override bool IsValidChar(char c)

@@ -33,7 +33,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
         // pack's culture.
         if (dateTime.Kind == DateTimeKind.Unspecified)
           return "";
-        return dateTime.Kind == DateTimeKind.Utc ? StringTable.GetString(5033) : dateTime.ToString(StringTable.GetString(3126), (IFormatProvider) ((DateTimeFieldPack) this.OwnerFieldPack).CultureInfo);
+        return dateTime.Kind == DateTimeKind.Utc ? StringTable.GetString(5033) : dateTime.ToString(StringTable.GetString(3126), ((DateTimeFieldPack) this.OwnerFieldPack).CultureInfo);
       }
     }
   }

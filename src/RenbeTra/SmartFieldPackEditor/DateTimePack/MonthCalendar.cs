@@ -604,7 +604,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
           // The new culture is compared by reference, so an equal but separate CultureInfo
           // instance still counts as a change. Neutral cultures are ignored because they have no
           // full date formatting.
-          if( (object)this.cultureInfo != (object)value )
+          if( this.cultureInfo != value )
           {
             if( !value.IsNeutralCulture )
             {

@@ -16,7 +16,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     /// Stays null until Editor is set. Most handlers dereference it, so Editor must be assigned
     /// before the calendar is used.
     /// </summary>
-    private DateTimePicker picker = (DateTimePicker) null;
+    private DateTimePicker picker = null;
     private bool autoUpdatePicker = true;
 
     public MonthCalendarDropDown(DateTime minValue, DateTime maxValue)
@@ -53,7 +53,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
     protected override void OnTodayButtonClicked()
     {
       if (this.IsDifferentFromPickerValue(this.Value))
-        this.picker.Value = (object) null;
+        this.picker.Value = null;
       base.OnTodayButtonClicked();
     }
 

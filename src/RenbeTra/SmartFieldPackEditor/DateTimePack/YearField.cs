@@ -71,7 +71,7 @@ namespace RenbeTra.SmartFieldPackEditor.DateTimePack
       // example, with a max of 2029, typing 25 gives 2025 and typing 45 gives 1945.
       if (currentlyInEdition < Math.Min(100, this.MinValue))
         currentlyInEdition = (calendar.TwoDigitYearMax / 100 - (currentlyInEdition > calendar.TwoDigitYearMax % 100 ? 1 : 0)) * 100 + currentlyInEdition;
-      this.OwnerFieldPack.ComputeAndSetValueFromField((Field) this, (object) currentlyInEdition);
+      this.OwnerFieldPack.ComputeAndSetValueFromField(this, currentlyInEdition);
       // Editing ends only after the value has been set from the field.
       this.EditionInProgress = false;
     }
