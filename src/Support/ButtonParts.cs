@@ -8,11 +8,8 @@ namespace Support
         /// adds its part id.
         /// </summary>
         private const int BaseValue = 256;
-        public static readonly VisualStyleHelper PushButton = new VisualStyleHelper(257);
-        public static readonly VisualStyleHelper CheckBox = new VisualStyleHelper(259);
-        public ButtonParts()
-        {
-        }
+        public static readonly VisualStyleHelper PushButton = new VisualStyleHelper(BaseValue + 1);
+        public static readonly VisualStyleHelper CheckBox = new VisualStyleHelper(BaseValue + 3);
     }
 
 }

@@ -8,10 +8,7 @@ namespace Support
         /// adds its part id.
         /// </summary>
         private const int BaseValue = 768;
-        public static readonly VisualStyleHelper DropDownButton = new VisualStyleHelper(769);
-        public ComboBoxParts()
-        {
-        }
+        public static readonly VisualStyleHelper DropDownButton = new VisualStyleHelper(BaseValue + 1);
     }
 
 }

@@ -8,10 +8,7 @@ namespace Support
         /// adds its part id.
         /// </summary>
         private const int BaseValue = 3328;
-        public static readonly VisualStyleHelper ArrowButton = new VisualStyleHelper(3329);
-        public ScrollBarParts()
-        {
-        }
+        public static readonly VisualStyleHelper ArrowButton = new VisualStyleHelper(BaseValue + 1);
     }
 
 }

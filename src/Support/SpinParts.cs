@@ -8,11 +8,8 @@ namespace Support
         /// adds its part id.
         /// </summary>
         private const int BaseValue = 3584;
-        public static readonly VisualStyleHelper UpHorizontal = new VisualStyleHelper(3587);
-        public static readonly VisualStyleHelper DownHorizontal = new VisualStyleHelper(3588);
-        public SpinParts()
-        {
-        }
+        public static readonly VisualStyleHelper UpHorizontal = new VisualStyleHelper(BaseValue + 3);
+        public static readonly VisualStyleHelper DownHorizontal = new VisualStyleHelper(BaseValue + 4);
     }
 
 }

@@ -8,10 +8,7 @@ namespace Support
         /// adds its part id.
         /// </summary>
         private const int BaseValue = 1024;
-        public static readonly VisualStyleHelper Edit = new VisualStyleHelper(1025);
-        public TextBoxParts()
-        {
-        }
+        public static readonly VisualStyleHelper Edit = new VisualStyleHelper(BaseValue + 1);
     }
 
 }
